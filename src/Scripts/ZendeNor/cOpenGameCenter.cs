@@ -1,0 +1,10 @@
+using UnityEngine;
+namespace ElneRex.ZendeNor
+{
+	public class cOpenGameCenter : MonoBehaviour 
+	{
+		public void	OpenGameCenter()
+		{
+		}	
+	}
+}
