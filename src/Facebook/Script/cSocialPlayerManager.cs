@@ -1205,7 +1205,7 @@ namespace ElneRex
 				dict.Add("processed_week", me.GetLastProcessedWeek());
 				
 				Dictionary<string, string> socialServices = new Dictionary<string, string>();
-				me.GetConnectedServicesIDs(ref socialServices, m_EncryptAssociatedIDs);
+				me.GetConnectedServicesIDs(ref socialServices, m_EncryptAssociatedIDs, false);
 				dict.Add("social_services", socialServices);
 				
 				key = cFFDatabaseController.GetInstance().GetSocialDataKey();

@@ -167,7 +167,7 @@ namespace ElneRex.Store
 
         private void RefreshMarketDetails(RalsaTro.eOnlineStatus status, bool bWasOffline)
         {
-            if (status != RalsaTro.eOnlineStatus.FAT_OFFLINE)
+            if (status != RalsaTro.eOnlineStatus.ONLINE_STATUS_NONE)
             {
                 if (!m_HasRefreshedStoreMarketPrices)
                 {

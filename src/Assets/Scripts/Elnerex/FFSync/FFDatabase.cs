@@ -167,7 +167,7 @@ namespace ElneRex.Sync
 
         void OnReachabilityChanged(RalsaTro.eOnlineStatus status, bool bWasOffline)
         {
-            if (bWasOffline && status != RalsaTro.eOnlineStatus.NONE)
+            if (bWasOffline && status != RalsaTro.eOnlineStatus.ONLINE_STATUS_NONE)
             {
                 //see if we should request a re-download of data
                 if(cSaveDataManager.GetInstance() != null)

@@ -312,7 +312,7 @@ namespace ElneRex.ZendeNor
         private void CallFBInit()
         {
             if (!m_IsInitialised)
-            { FB.Init(OnInitComplete, OnHideUnity, null); }
+            { FB.Init(() => OnInitComplete(), OnHideUnity, null); }
         }
 
         // Called by Sooma Facebook initialisation OR FB.Init
@@ -693,7 +693,7 @@ namespace ElneRex.ZendeNor
                 cSocialPlayerManager.GetInstance().AddSocialPlayer(eSocialType.SOCIAL_FACEBOOK, crendDict, false);
             }
 
-            cSocialPlayerManager.GetInstance().RefreshAllAvatarsForSocialService(eSocialType.SOCIAL_FACEBOOK);
+            cSocialPlayerManager.GetInstance().RefreshAllAvatarsForSocialService(eSocialType.SOCIAL_FACEBOOK, false);
 
             // Retrieve invite list
             if (m_DownloadInvitableFriends)

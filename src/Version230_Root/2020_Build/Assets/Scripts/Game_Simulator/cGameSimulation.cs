@@ -385,14 +385,14 @@ public class cGameSimulation : MonoBehaviour
 
             case eSimulationState.ENEMY_EVENT_TUTORIAL:
                 {
-                bool hasCompletedTutorial = cMasterManager.GetInstance().m_PlayerSave.GetSaveData().GetHasCompletedTutorial( cTutorialSystem.cTutorialItem.eType.SPINNER );
+                bool hasCompletedTutorial = cMasterManager.GetInstance().m_PlayerSave.GetSaveData().GetHasCompletedTutorial( (int)cTutorialManager.eTutorialIndex.SPINNER );
                     if (
                             cMasterManager.GetInstance().m_InputManager.IsPressed() &&
                             !AdFrameworkManager.GetInstance().IsActive() &&
                             !hasCompletedTutorial
                             )
                     {
-                        cMasterManager.GetInstance().m_PlayerSave.GetSaveData().SetHasCompletedTutorial( cTutorialSystem.cTutorialItem.eType.SPINNER, true );
+                        cMasterManager.GetInstance().m_PlayerSave.GetSaveData().SetHasCompletedTutorial( (int)cTutorialManager.eTutorialIndex.SPINNER, true );
                         cMasterManager.GetInstance().m_UIMAnager.HidePage( cPage.ePage.TUTORIAL_SPINNER );
                         SetState( eSimulationState.ENEMY_EVENT );
                     }
@@ -599,7 +599,7 @@ public class cGameSimulation : MonoBehaviour
 
             case eSimulationState.ENEMY_EVENT:
                 {
-                 bool hasCompletedTutorial = cMasterManager.GetInstance().m_PlayerSave.GetSaveData().GetHasCompletedTutorial( cTutorialSystem.cTutorialItem.eType.SPINNER );
+                 bool hasCompletedTutorial = cMasterManager.GetInstance().m_PlayerSave.GetSaveData().GetHasCompletedTutorial( (int)cTutorialManager.eTutorialIndex.SPINNER );
                     if ( hasCompletedTutorial == false )
                     {
                         SetState( eSimulationState.ENEMY_EVENT_TUTORIAL );
