@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine's animation types (Unity is absent): Animator, AnimatorStateInfo, StateMachineBehaviour,
-// Animation, AnimationState, AnimationCurve and Keyframe. Nothing is animated: parameters and clip states keep the values
-// set on them. AnimationCurve.Evaluate does the real interpolation. An Animator runs the state behaviours that the start
-// attaches to it (AddState), as Unity's animator controller would when a trigger leads into a state.
+// Animation, AnimationState, AnimationClip, AnimationCurve and Keyframe. Nothing is animated: parameters and clip
+// states keep the values set on them. AnimationCurve.Evaluate does the real interpolation. An Animator runs the state
+// behaviours that the start attaches to it (AddState), as Unity's animator controller would when a trigger leads into
+// a state.
 using System;
 using System.Collections.Generic;
 
@@ -21,10 +22,11 @@ namespace UnityEngine
 
 	public class Animator : Behaviour
 	{
-		readonly HashSet<string> m_Triggers = new HashSet<string>();
-		readonly Dictionary<string, bool> m_Bools = new Dictionary<string, bool>();
+		// A copy (Instantiate) shares the controller's states but starts with fresh parameters in the entry state.
+		[NonSerialized] readonly HashSet<string> m_Triggers = new HashSet<string>();
+		[NonSerialized] readonly Dictionary<string, bool> m_Bools = new Dictionary<string, bool>();
+		[NonSerialized] string m_State;
 		readonly Dictionary<string, StateMachineBehaviour[]> m_States = new Dictionary<string, StateMachineBehaviour[]>();
-		string m_State;
 
 		public void SetTrigger(string name) { m_Triggers.Add(name); }
 		public void SetBool(string name, bool value) { m_Bools[name] = value; }
@@ -102,9 +104,15 @@ namespace UnityEngine
 
 	public enum AnimationCullingType { AlwaysAnimate = 0, BasedOnRenderers = 1 }
 
+	public class AnimationClip : Object
+	{
+		public float length { get; set; }
+	}
+
 	public sealed class AnimationState
 	{
 		public string name { get; set; }
+		public AnimationClip clip { get; set; }
 		public float speed { get; set; } = 1f;
 		public float time { get; set; }
 		public float normalizedTime { get; set; }
@@ -113,7 +121,7 @@ namespace UnityEngine
 	// Legacy animation: a clip's state is made when it is first named; playing only marks it.
 	public class Animation : Behaviour
 	{
-		readonly Dictionary<string, AnimationState> m_States = new Dictionary<string, AnimationState>();
+		[NonSerialized] readonly Dictionary<string, AnimationState> m_States = new Dictionary<string, AnimationState>();
 
 		public AnimationCullingType cullingType { get; set; } = AnimationCullingType.BasedOnRenderers;
 		public bool isPlaying { get; private set; }
@@ -125,7 +133,7 @@ namespace UnityEngine
 				AnimationState s;
 				if (!m_States.TryGetValue(name, out s))
 				{
-					s = new AnimationState { name = name };
+					s = new AnimationState { name = name, clip = new AnimationClip { name = name } };
 					m_States[name] = s;
 				}
 				return s;
@@ -145,6 +153,7 @@ namespace UnityEngine
 		public void Stop() { isPlaying = false; }
 	}
 
+	[Serializable]
 	public struct Keyframe
 	{
 		public float time, value, inTangent, outTangent;
@@ -159,6 +168,7 @@ namespace UnityEngine
 	}
 
 	// A Hermite spline through its keys (each key's out- and the next key's in-tangent), held at the ends.
+	[Serializable]
 	public class AnimationCurve
 	{
 		public Keyframe[] keys;

@@ -50,8 +50,9 @@ namespace UnityEngine
 
 	public class Renderer : Component
 	{
-		Material m_Instance;
-		MaterialPropertyBlock m_Block;
+		// A copy (Instantiate) makes its own material instance and has no property block, as in Unity.
+		[NonSerialized] Material m_Instance;
+		[NonSerialized] MaterialPropertyBlock m_Block;
 
 		public bool enabled { get; set; } = true;
 		public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;

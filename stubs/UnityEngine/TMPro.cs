@@ -1,5 +1,6 @@
 // Stand-in for TextMesh Pro (TMPro; Unity is absent): TMP_Text, TextMeshProUGUI, TextMeshPro, InlineGraphic,
-// InlineGraphicManager and TMP_TextInfo as called. Nothing is drawn: the text keeps what is set; SetText fills {0}, {1}, {2} with its numbers.
+// InlineGraphicManager and TMP_TextInfo as called. Nothing is drawn: the text keeps what is set; SetText fills {0},
+// {1}, {2} with its numbers.
 using System.Globalization;
 using UnityEngine.UI;
 

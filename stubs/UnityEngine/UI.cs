@@ -1,6 +1,8 @@
 // Stand-in for Unity's UI (Unity is absent): UnityEngine.EventSystems.UIBehaviour, UnityEngine.Events (UnityEvent,
-// UnityAction), Canvas and CanvasGroup, and UnityEngine.UI (Graphic, MaskableGraphic, Image, Text, Selectable, Button,
-// ScrollRect). Nothing is drawn or laid out: each keeps the values set on it. UnityEvent calls its listeners.
+// UnityAction), Canvas, CanvasGroup, RectTransformUtility (real geometry), and UnityEngine.UI (Graphic,
+// MaskableGraphic, Image, Text, Selectable, Button, ScrollRect). Nothing is drawn or laid out: each keeps the values
+// set on it. UnityEvent calls its listeners.
+using System;
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
@@ -15,6 +17,7 @@ namespace UnityEngine.Events
 {
 	public delegate void UnityAction();
 
+	[Serializable]
 	public class UnityEvent
 	{
 		readonly List<UnityAction> m_Listeners = new List<UnityAction>();
@@ -40,6 +43,26 @@ namespace UnityEngine
 
 	public class CanvasGroup : Behaviour
 	{
+	}
+
+	public static class RectTransformUtility
+	{
+		// Whether the ray through the screen point (from the camera, or straight into an overlay canvas when there is
+		// none) meets the rectangle's plane inside the rectangle.
+		public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
+		{
+			Ray ray = cam != null ? cam.ScreenPointToRay(screenPoint) : new Ray(new Vector3(screenPoint.x, screenPoint.y, -100f), Vector3.forward);
+			Vector3 normal = rect.rotation * Vector3.forward;
+			float along = Dot(ray.direction, normal);
+			if (Mathf.Abs(along) < 1e-6f)
+			{
+				return false;
+			}
+			float distance = Dot(rect.position - ray.origin, normal) / along;
+			return rect.rect.Contains(rect.InverseTransformPoint(ray.origin + ray.direction * distance));
+		}
+
+		static float Dot(Vector3 a, Vector3 b) { return a.x * b.x + a.y * b.y + a.z * b.z; }
 	}
 }
 
@@ -81,6 +104,7 @@ namespace UnityEngine.UI
 
 	public class Button : Selectable
 	{
+		[Serializable]
 		public class ButtonClickedEvent : Events.UnityEvent
 		{
 		}

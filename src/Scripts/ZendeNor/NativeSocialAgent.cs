@@ -13,13 +13,10 @@ namespace ElneRex.ZendeNor
 		void DoLogOutButtonAction();
 		void ShowLeaderboard(string leaderboard);
 		void ShowAchievements();
-		void ClearAllLoadedLeaderboards();
 		void ClearGlobalLoadedLeaderboards();
-		void ClearLoadedLeaderboard(string name, bool reload);
 		cNativeSocialLeaderboard GetLeaderboardWithName(string name, bool useScopeFilter, cNativeSocialManager.eLeaderboardPlayerScope scopeFilter);
 		void GetLeaderboardScores(cNativeSocialLeaderboard leaderboard);
 		void SubmitScore(string name, int score, int additionalData);
-		void SubmitAchievement(string achievementId, double percentageComplete, bool showNotification);
 		void SubmitAchievements(Dictionary<string, double> achievementProgress, bool showNotification);
 		void ResetAchievements();
 	}

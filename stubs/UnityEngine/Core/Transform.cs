@@ -127,6 +127,7 @@ namespace UnityEngine
 				rotation = Quaternion.Euler(eulers) * rotation;
 			}
 		}
+		public void Rotate(Vector3 axis, float angle) { m_LocalRotation = m_LocalRotation * Quaternion.AngleAxis(angle, axis); }
 		public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z), Space.Self); }
 		public void Rotate(float x, float y, float z, Space relativeTo) { Rotate(new Vector3(x, y, z), relativeTo); }
 		public void Translate(Vector3 translation) { Translate(translation, Space.Self); }

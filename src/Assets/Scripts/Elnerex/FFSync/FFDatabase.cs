@@ -439,7 +439,7 @@ namespace ElneRex.Sync
 					    if (bForceUpdate == true)
 					    {
 						    cSocialPlayerManager.GetInstance ().GetMe ().ForceScoreUpdate (Convert.ToInt32 (score), "Main", counter);
-						    cSocialPlayerManager.GetInstance ().GetMe ().ForceHighScoreUpdate (Convert.ToInt32 (score), "Main", counter);
+						    cSocialPlayerManager.GetInstance ().GetMe ().ForceHighScoreUpdate (Convert.ToInt32 (score), "Main");
 					    }
 					    else
 					    {
