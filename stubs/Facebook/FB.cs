@@ -103,12 +103,6 @@ namespace Facebook.Unity
 			}
 		}
 
-		// The form cFacebookManager calls: its init callback takes whether the call came from Soomla (it did not).
-		public static void Init(Action<bool> onInitComplete, HideUnityDelegate onHideUnity, string authResponse)
-		{
-			Init(() => onInitComplete(false), onHideUnity, authResponse);
-		}
-
 		public static void ActivateApp() { }
 
 		public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
