@@ -41,11 +41,13 @@ namespace FutbolFury.Host
 				}
 			}
 			EngineLoop.Reset();
+			Contacts.Reset();
 			ResetGameStatics();
 			if (StandIn.Server.LocalServer.BaseUrl == null)
 			{
-				// the stand-in server (CDN, database, avatars); FF_SERVER_DATA names a folder that keeps its documents
-				StandIn.Server.LocalServer.Start(Scenes.ServerPort, null, Environment.GetEnvironmentVariable("FF_SERVER_DATA"));
+				// the stand-in server (CDN, database, avatars); FF_CDN names another folder of CDN files than the app's cdn/;
+				// FF_SERVER_DATA names a folder that keeps its documents
+				StandIn.Server.LocalServer.Start(Scenes.ServerPort, Environment.GetEnvironmentVariable("FF_CDN"), Environment.GetEnvironmentVariable("FF_SERVER_DATA"));
 				Environment.SetEnvironmentVariable("FB_PICTURE_URL", StandIn.Server.LocalServer.BaseUrl + "fb/{id}/picture");
 			}
 			s_LastState = null;
@@ -185,6 +187,15 @@ namespace FutbolFury.Host
 					Find(w[1]).SendMessage("OnTriggerEnter", other, SendMessageOptions.DontRequireReceiver);
 					Frames(1);
 					break;
+				case "wait":
+					Wait(w[1], w.Length > 2 ? float.Parse(w[2], CultureInfo.InvariantCulture) : 120f);
+					break;
+				case "if":
+					if (Reached(w[1]) != null)
+					{
+						Execute(w[2].ToLowerInvariant(), w[2..]);
+					}
+					break;
 				case "state":
 					Out.Write(State());
 					break;
@@ -203,6 +214,7 @@ namespace FutbolFury.Host
 			for (int i = 0; i < count && !HasQuit; i++)
 			{
 				EngineLoop.Frame();
+				Contacts.Step();
 				PostRender();
 				ReportState();
 				if (EngineLoop.QuitRequested)
@@ -234,6 +246,36 @@ namespace FutbolFury.Host
 				case "down": return new Vector2(0f, -1f);
 			}
 			throw new ArgumentException("swipe left|right|up|down");
+		}
+
+		// frames until one of NAMES (A|B|...) is reached (at most `seconds`)
+		static void Wait(string names, float seconds)
+		{
+			int frames = 0;
+			while (Reached(names) == null && frames < seconds * FramesPerSecond && !HasQuit)
+			{
+				Frames(1);
+				frames++;
+			}
+			string reached = Reached(names);
+			Out.WriteLine(reached != null ? reached + " after " + (frames / (float)FramesPerSecond).ToString("0.0", CultureInfo.InvariantCulture) + " s" : "no " + names + " after " + seconds + " s");
+		}
+
+		// the first of NAMES (A|B|...) that is the game state, or a page that is open with no page in transition
+		static string Reached(string names)
+		{
+			foreach (string name in names.Split('|'))
+			{
+				if (!Enum.IsDefined(typeof(cGameManager.eState), name) && !Enum.IsDefined(typeof(cPage.ePage), name))
+				{
+					throw new ArgumentException(name + " is neither a game state nor a page");
+				}
+				if (GameState?.ToString() == name || (OpenPages().Exists(p => p.ToString() == name) && !cMasterManager.GetInstance().m_UIMAnager.IsTransitioning()))
+				{
+					return name;
+				}
+			}
+			return null;
 		}
 
 		static void Touch(Vector2 position, TouchPhase phase)
@@ -356,7 +398,7 @@ namespace FutbolFury.Host
 					MethodInfo m = mb.GetType().GetMethod("OnPostRender", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
 					if (m != null && mb.isActiveAndEnabled)
 					{
-						m.Invoke(mb, null);
+						Invoke(() => m.Invoke(mb, BindingFlags.DoNotWrapExceptions, null, null, null));
 					}
 				}
 			}
@@ -369,6 +411,71 @@ namespace FutbolFury.Host
 			{
 				cMasterManager master = cMasterManager.GetInstance();
 				return master != null && master.m_GameManager != null ? master.m_GameManager.m_State : (cGameManager.eState?)null;
+			}
+		}
+
+		// what the open store pages show: the locker's texts and its doors (the team inside an open one), or the team or
+		// pitch in view on the select screens
+		static void StorePages(StringBuilder sb)
+		{
+			foreach (cLockerManager l in UnityEngine.Object.FindObjectsOfType<cLockerManager>())
+			{
+				var doors = new List<string>();
+				foreach (cLocker d in l.m_Lockers)
+				{
+					doors.Add(d.IsLockerOpen() ? d.GetLockerContents().m_SoomlaID : "closed");
+				}
+				sb.AppendLine("locker: " + l.m_TitleText.text + " | " + l.m_NumLockers.text + (l.m_SuccessObject.activeSelf ? " | " + l.m_SuccessText.text : "")
+					+ (l.m_FailedObject.activeSelf ? " | extra key for a video" : ""));
+				sb.AppendLine("doors: " + string.Join(", ", doors));
+			}
+			foreach (cCharacterSelectScreen c in UnityEngine.Object.FindObjectsOfType<cCharacterSelectScreen>())
+			{
+				sb.AppendLine("in view: " + c.m_CharacterCount.text + " " + c.m_CharacterName.text + (c.m_SelectButton.activeSelf ? " (owned)" : " (locked, " + c.m_CharacterPrice.text + ")"));
+			}
+			foreach (cPitchSelectScreen p in UnityEngine.Object.FindObjectsOfType<cPitchSelectScreen>())
+			{
+				sb.AppendLine("in view: " + p.m_PitchCount.text + " " + p.m_PitchName.text + (p.m_SelectButton.activeSelf ? " (owned)" : " (locked: " + p.m_PitchDescription.text + ")"));
+			}
+		}
+
+		// what the match shows: the simulation's clock, words and buttons; in a run the lane, stamina, blockers still to
+		// pass and each obstacle (lane, metres ahead); in a shot where the arrow points on the goal line, and its power
+		static void Match(StringBuilder sb)
+		{
+			foreach (cGameSimulation g in UnityEngine.Object.FindObjectsOfType<cGameSimulation>())
+			{
+				var shown = new List<string>();
+				foreach (Transform word in g.m_GameText.transform)
+				{
+					shown.Add(word.gameObject.activeSelf ? word.name : null);
+				}
+				foreach (GameObject button in new[] { g.m_TapToSpin, g.m_SpinAgain, g.m_Continue, g.m_ContinueLong, g.m_TapToContinue })
+				{
+					shown.Add(button.activeSelf ? button.name : null);
+				}
+				shown.RemoveAll(n => n == null);
+				sb.AppendLine("simulation: " + g.m_GameTimer.GetTimeAsString() + " " + string.Join(", ", shown));
+			}
+			cCharacterController c = cMasterManager.GetInstance().m_CharacterManager.m_CharacterController;
+			if (GameState == cGameManager.eState.RUNNING && c != null)
+			{
+				Material bar = c.transform.parent.GetComponentInChildren<cStaminaBar>(true).GetComponent<Renderer>().material;
+				sb.Append("run: lane " + c.m_TargetLane + ", stamina " + Math.Round(bar.GetFloat("_Level") * 100f) + "%, blockers to pass "
+					+ cMasterManager.GetInstance().m_ObstaclesManager.GetBlockersToPass());
+				foreach (cObstacle o in UnityEngine.Object.FindObjectsOfType<cObstacle>())
+				{
+					sb.Append(o.IsKicker() ? "" : "; " + o.m_Type + " " + o.m_TargetLane + " " + (o.transform.position.z - c.transform.position.z).ToString("+0.0;-0.0", CultureInfo.InvariantCulture)
+						+ " m" + (o.m_bTackleReady && !o.m_bBlockerPassed && o.m_Type == cObstacle.eType.BLOCKER ? " tackling" : ""));
+				}
+				sb.AppendLine();
+			}
+			foreach (cShootingArrow a in UnityEngine.Object.FindObjectsOfType<cShootingArrow>())
+			{
+				Vector3 from = a.m_StartPoint.position, dir = a.m_EndPoint.position - from;
+				float x = from.x + dir.x / dir.z * (31f - from.z);
+				sb.AppendLine("arrow: " + Math.Abs(x).ToString("0.0", CultureInfo.InvariantCulture) + " m " + (x < 0f ? "left" : "right") + " of the goal's centre, power "
+					+ Mathf.Clamp01(a.m_ArrowRenderer.material.GetFloat("_Gradient")).ToString("0.00", CultureInfo.InvariantCulture));
 			}
 		}
 
@@ -414,6 +521,7 @@ namespace FutbolFury.Host
 				sb.AppendLine("keys: " + master.m_StoreManager.GetItemBalance(PeltaZa.KEYS_CURRENCY_ITEM_ID));
 				sb.AppendLine("character: " + master.m_CharacterManager.m_EquippedCharacter?.m_SoomlaID);
 				sb.AppendLine("pitch: " + master.m_PitchManager.m_EquippedPitch?.m_SoomlaID);
+				StorePages(sb);
 			}
 			if (master != null && master.m_TournamentManager != null)
 			{
@@ -421,8 +529,98 @@ namespace FutbolFury.Host
 				sb.AppendLine("round: " + t.GetCurrentRound() + " (saved: " + master.m_PlayerSave.GetSaveData().GetCurrentRound() + ")");
 				sb.AppendLine("score: " + t.GetTournamentPlayerScore() + " - " + t.GetTournamentEnemyScore()
 					+ (t.ArePenaltiesActive() ? " (penalties)" : ""));
+				Match(sb);
 			}
+			if (master != null && master.m_PlayerSave != null && master.m_Achievements != null)
+			{
+				cSaveDataComponent_Player.cSaveDataPlayer save = master.m_PlayerSave.GetSaveData();
+				int trophies = 0, achievements = 0;
+				foreach (cTournamentManager.eCup cup in Enum.GetValues(typeof(cTournamentManager.eCup)))
+				{
+					trophies += save.GetNumTrophiesWon(cup);
+				}
+				foreach (float progress in master.m_Achievements.GetSaveData().m_AchievementProgressData)
+				{
+					achievements += progress >= 100f ? 1 : 0;
+				}
+				sb.AppendLine("saved: matches " + save.GetNumberOfCompletedRuns() + ", goals " + save.GetStatAsInt(cSaveDataComponent_Player.eStats.GOALS, cSaveDataComponent_Player.eStatType.SAVE_STAT)
+					+ ", trophies " + trophies + ", achievements " + achievements
+					+ ", sound " + (save.GetPlayerSetting(cSaveDataComponent_Player.ePlayerSettings.PLAYER_HAS_DISBLED_MUSIC) ? "off" : "on"));
+			}
+			if (master != null && master.m_TweakablesManager != null)
+			{
+				sb.AppendLine("tweakables: enemy goal " + master.m_TweakablesManager.m_EnemyGoalWeighting + ", miss " + master.m_TweakablesManager.m_EnemyMissWeighting);
+			}
+			// the free gift's countdown (and what its screen says), and whether an advert may be shown (and its block time)
+			if (master != null && master.m_FreeGiftManager != null && master.m_PlayerSave != null && cPeltaZaManager.GetInstance() != null)
+			{
+				sb.AppendLine("free gift: " + (master.m_FreeGiftManager.IsFreeGiftReady() ? "ready" : "in " + master.m_FreeGiftManager.GetTimeTillNextFreeGift(false) + " s")
+					+ "; adverts: " + (master.ShouldShowAdverts() ? "on" : "off") + " (blocked " + AdFrameworkInterface.GetInstance().GetInterstitialBlockTime() + " s)");
+			}
+			foreach (cFreeGiftScreen g in UnityEngine.Object.FindObjectsOfType<cFreeGiftScreen>())
+			{
+				sb.AppendLine("gift: " + g.m_RewardText.text);
+			}
+			if (master != null && master.m_RateMeManager != null && master.m_NotificationManager != null)
+			{
+				ElneRex.cRateMeManager r = master.m_RateMeManager;
+				ElneRex.cUserNotificationManager n = master.m_NotificationManager;
+				sb.AppendLine("rate me: " + (r.HasRatingBeenGiven() ? "rated" : r.HasRatingBeenDenied() ? "later" : "not asked")
+					+ "; notifications: " + (n.ArePermissionsGranted() ? "allowed" : n.ArePermissionsDenied() ? "later" : "not asked"));
+			}
+			// what the open popups show: the news message, the credits' version, the sound button
+			foreach (cFFMessageScreen m in UnityEngine.Object.FindObjectsOfType<cFFMessageScreen>())
+			{
+				sb.AppendLine("news: " + m.m_Title.text + " | " + m.m_Body.text + (m.m_TwoButtonLayout.activeSelf ? " | with link" : ""));
+			}
+			foreach (ElneRex.UI.cGetVersionForCredits v in UnityEngine.Object.FindObjectsOfType<ElneRex.UI.cGetVersionForCredits>())
+			{
+				sb.AppendLine("credits: version " + v.m_CreditsText.text);
+			}
+			foreach (cSoundEnabledText s in UnityEngine.Object.FindObjectsOfType<cSoundEnabledText>())
+			{
+				sb.AppendLine("sound button: " + s.m_ButtonText.text + " (audio manager: sounds " + (cAudioManager.GetInstance().IsAudioEnabled() ? "on" : "off")
+					+ ", music " + (cAudioManager.GetInstance().IsMusicEnabled() ? "on" : "off") + ")");
+			}
+			if (ElneRex.RalsaTro.GetInstance() != null && ElneRex.RalsaTro.GetInstance().IsShowingNativeMessage())
+			{
+				sb.AppendLine("native alert: " + ElneRex.RalsaTro.GetInstance().GetLastShownNativeMessage());
+			}
+			Social(sb);
 			return sb.ToString();
+		}
+
+		// Facebook and Google Play: who is signed in, friends and invitable friends known; each leaderboard on screen
+		static void Social(StringBuilder sb)
+		{
+			var social = ElneRex.ZendeNor.cSocialPlayerManager.GetInstance();
+			var fb = ElneRex.ZendeNor.cFacebookManager.GetInstance();
+			if (social == null || fb == null)
+			{
+				return;
+			}
+			ElneRex.ZendeNor.cSocialPlayer me = social.GetMe();
+			sb.AppendLine("facebook: " + (Facebook.Unity.FB.IsLoggedIn ? "logged in as " + me.GetFullName(ElneRex.ZendeNor.eSocialType.SOCIAL_FACEBOOK)
+				+ ", friends " + (social.GetNumberOfSocialPlayersForSocialService(ElneRex.ZendeNor.eSocialType.SOCIAL_FACEBOOK) - 1) + ", invitable " + fb.GetNumberOfInvitableFriends()
+				: fb.IsLoggingIn() ? "logging in" : "logged out")
+				+ "; google play: " + (ElneRex.ZendeNor.cNativeSocial.Agent.IsLoggedIn() ? "signed in as " + me.GetFullName(ElneRex.ZendeNor.eSocialType.SOCIAL_NATIVE) : "signed out"));
+			foreach (ElneRex.ZendeNor.cFBLoginStatusDisplay d in UnityEngine.Object.FindObjectsOfType<ElneRex.ZendeNor.cFBLoginStatusDisplay>())
+			{
+				sb.AppendLine("facebook button: " + d.m_TMProLoginTextComponent.text);
+			}
+			foreach (ElneRex.UI.cNativeServiceSigninButtonTextToggle t in UnityEngine.Object.FindObjectsOfType<ElneRex.UI.cNativeServiceSigninButtonTextToggle>())
+			{
+				sb.AppendLine("google play button: " + t.m_Text.text);
+			}
+			foreach (ElneRex.ZendeNor.cLeaderboardDisplay board in UnityEngine.Object.FindObjectsOfType<ElneRex.ZendeNor.cLeaderboardDisplay>())
+			{
+				var rows = new List<string>();
+				foreach (ElneRex.ZendeNor.cAvatarDisplay a in board.GetComponentsInChildren<ElneRex.ZendeNor.cAvatarDisplay>())
+				{
+					rows.Add(a.m_Rank.text + ". " + a.m_PlayerName.text + " " + a.m_Score.text);
+				}
+				sb.AppendLine("leaderboard (" + board.m_DisplayType + "): " + string.Join(", ", rows));
+			}
 		}
 	}
 }

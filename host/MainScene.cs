@@ -196,7 +196,7 @@ namespace FutbolFury.Host
 		{
 			GameObject root = Prefab(name);
 			GameObject obstacle = Child(root, "Obstacle");
-			Add<BoxCollider>(obstacle);
+			Add<BoxCollider>(obstacle, b => { b.center = new Vector3(0f, 1f, 0f); b.size = new Vector3(0.8f, 2f, 0.8f); });
 			Add<AudioSource>(obstacle, a => a.playOnAwake = false);
 			cIngameSound sounds = Add<cIngameSound>(obstacle, s =>
 			{
@@ -240,7 +240,7 @@ namespace FutbolFury.Host
 		static void BuildPickups()
 		{
 			GameObject key = Prefab("PickupKey");
-			Add<BoxCollider>(key);
+			Add<BoxCollider>(key, b => b.size = new Vector3(0.5f, 0.5f, 0.5f));
 			GameObject model = Child(key, "Key");
 			Mesh(model);
 			Animation spin = Anim(model, "key_spin", "1.0");
@@ -262,12 +262,12 @@ namespace FutbolFury.Host
 			ball.layer = 17;
 			Mesh(ball);
 			Add<SphereCollider>(ball);
-			Add<Rigidbody>(ball);
+			Add<Rigidbody>(ball, r => r.mass = 3f);
 			Add<TrailRenderer>(Child(ball, "Trail"));
 
 			GameObject character = Child(player, "Character");
 			character.layer = 8;
-			Add<BoxCollider>(character);
+			Add<BoxCollider>(character, b => { b.center = new Vector3(0f, 1f, 0f); b.size = new Vector3(0.8f, 2f, 0.8f); });
 			GameObject numberTemplate = Prefab("PlayerNumber");
 			numberTemplate.tag = "MARKER_NUMBER";
 			Mesh(numberTemplate);
@@ -292,7 +292,7 @@ namespace FutbolFury.Host
 			GameObject contents = Child(root, "ShootingContents");
 
 			GameObject keeper = Child(contents, "Goalkeeper", new Vector3(0f, 0f, 30f));
-			Add<BoxCollider>(keeper);
+			Add<BoxCollider>(keeper, b => { b.center = new Vector3(0f, 1f, 0f); b.size = new Vector3(1.2f, 2f, 1f); });
 			GameObject keeperModel = Child(keeper, "Model");
 			Mesh(keeperModel);
 			Anim(keeperModel, "goalkeeper_idle", "1.0", "goalkeeper_save_jump", "1.0", "goalkeeper_save_forward", "1.0",
@@ -312,7 +312,7 @@ namespace FutbolFury.Host
 			for (int i = 0; i < defenders.Length; i++)
 			{
 				GameObject d = Child(contents, "Defender_" + i);
-				Add<BoxCollider>(d);
+				Add<BoxCollider>(d, b => { b.center = new Vector3(0f, 1f, 0f); b.size = new Vector3(1f, 2f, 1f); });
 				GameObject model = Child(d, "Model");
 				Mesh(model);
 				Anim(model, s_CharacterClips);
@@ -320,9 +320,10 @@ namespace FutbolFury.Host
 				defenders[i] = Add<cDefender>(d);
 			}
 
-			GameObject target = Child(contents, "GoalTarget", new Vector3(0f, 1.2f, 31f));
+			// the goal mouth (7.32 x 2.44) on the goal line, where the keys are placed
+			GameObject target = Child(contents, "GoalTarget", new Vector3(0f, 1.22f, 31f));
 			target.layer = 17;
-			Add<BoxCollider>(target);
+			Add<BoxCollider>(target, b => b.size = new Vector3(7.32f, 2.44f, 1f));
 			Add<cTargetTrigger>(target);
 			GameObject posts = Child(contents, "GoalPosts", new Vector3(0f, 0f, 31f));
 			Add<BoxCollider>(posts);
@@ -337,6 +338,14 @@ namespace FutbolFury.Host
 				s.m_PenaltiesGrass = penaltyGrass;
 				s.m_ShootingContents = contents;
 				s.m_PenaltiesDefendPanelObject = penaltyPanel;
+				// each lane's shot faces the goal's centre; penalties are taken 11 m out
+				for (int lane = 0; lane < s.m_BallPositionShooting.Length; lane++)
+				{
+					float aim = (float)System.Math.Atan2(-s.m_BallPositionShooting[lane].x, 31f - s.m_BallPositionShooting[lane].z) * Mathf.Rad2Deg;
+					s.m_ArrowRotationShooting[lane] = s.m_PlayerRotationShooting[lane] = new Vector3(0f, aim, 0f);
+				}
+				s.m_BallPositionPenalties = new Vector3(0f, 0.25f, 20f);
+				s.m_PlayerPositionPenalties = new Vector3(0f, 0f, 16.5f);
 			});
 			return defenders;
 		}

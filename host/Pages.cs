@@ -303,6 +303,8 @@ namespace FutbolFury.Host
 			GameObject keys = Btn(c, cButton.eButton.LOCKER_SCREEN_ENTER, false, 0f, 760f).gameObject;
 			GameObject[] keyIcons = KeyIcons(keys);
 			Add<cKeyDisplay>(keys, k => k.m_KeyIcons = keyIcons);
+			TextMeshProUGUI keyCount = Label(keys, "KeyCount", "", 0f, -80f);
+			Add<ElneRex.Store.cItemBalanceDisplay>(keyCount.gameObject, d => d.m_SoomlaItemId = ElneRex.Store.PeltaZa.KEYS_CURRENCY_ITEM_ID);
 
 			Add<cTapToPlay>(c, t =>
 			{
@@ -526,7 +528,8 @@ namespace FutbolFury.Host
 		static void Settings(GameObject c)
 		{
 			cButton sound = Btn(c, cButton.eButton.TOGGLE_SOUND_AND_SFX);
-			Add<cSoundEnabledText>(sound.gameObject, s => s.m_ButtonText = Label(sound.gameObject, "State", "", 0f, -60f));
+			cSoundEnabledText soundText = Add<cSoundEnabledText>(sound.gameObject, s => s.m_ButtonText = Label(sound.gameObject, "State", "", 0f, -60f));
+			sound.GetComponent<Button>().onClick.AddListener(soundText.UpdateButtonText);
 			cButton replay = Btn(c, cButton.eButton.TOGGLE_REPLAY_KIT);
 			Add<cReplayKitEnabledText>(replay.gameObject, s => s.m_ButtonText = Label(replay.gameObject, "State", "", 0f, -60f));
 			Btn(c, cButton.eButton.CREDITS_SCREEN_ENTER);
@@ -547,6 +550,8 @@ namespace FutbolFury.Host
 			GameObject reset = Clickable(c, "ResetData", null);
 			cResetData resetData = Add<cResetData>(reset);
 			reset.GetComponent<Button>().onClick.AddListener(resetData.ResetData);
+			GameObject giveKey = Clickable(c, "GiveKey", null);
+			giveKey.GetComponent<Button>().onClick.AddListener(Add<cGiveKeys>(giveKey).GiveKey);
 			Btn(c, cButton.eButton.SETTINGS_SCREEN_LEAVE, true);
 		}
 

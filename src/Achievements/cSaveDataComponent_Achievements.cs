@@ -161,6 +161,10 @@ namespace ElneRex.SaveData
 				m_SaveData = new cSaveDataAchievements();				
 			}
 		}
+		protected override void BeforeDelete()
+		{
+			m_SaveData = new cSaveDataAchievements();
+		}
 		
 		public static cSaveDataComponent_Achievements GetInstance()
 		{

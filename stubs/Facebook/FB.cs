@@ -1,8 +1,9 @@
 // Stand-in for the Facebook SDK's Facebook.Unity (the SDK is absent): a sign-in stand-in for one local user.
 // Log-in always succeeds for the user named by the environment variables FB_USER_ID, FB_USER_NAME and FB_ACCESS_TOKEN
 // (read at each log-in); graph requests are answered from that user, friends only from FB_FRIENDS and invitable friends
-// only from FB_INVITABLE_FRIENDS ("id:name,id:name"); picture urls come from FB_PICTURE_URL ("{id}" is replaced).
-// Share, invite, app requests and likes complete at once and do nothing else. Every callback is called synchronously.
+// only from FB_INVITABLE_FRIENDS ("id:name,id:name"); picture urls come from FB_PICTURE_URL ("{id}" is replaced); a
+// full url (not the graph's) answers as a url node. Share, invite, app requests and likes complete at once and do
+// nothing else. Every callback is called synchronously, except the log-in's: its dialog answers a second later.
 // Like the SDK, the log-in is kept on the device (facebook-login.json in the data folder) and FB.Init restores it.
 using System;
 using System.Collections.Generic;
@@ -79,6 +80,12 @@ namespace Facebook.Unity
 	{
 		private static int ms_NextId = 1;
 
+		// a new game in the same process starts like a new app: signed out until Init restores the kept log-in
+		static FB()
+		{
+			EngineLoop.Resetting += () => { AccessToken.CurrentAccessToken = null; IsInitialized = false; };
+		}
+
 		public static bool IsInitialized { get; private set; }
 		public static bool IsLoggedIn { get { return AccessToken.CurrentAccessToken != null; } }
 		public static string AppId { get { return Env("FB_APP_ID", "0"); } }
@@ -131,10 +138,13 @@ namespace Facebook.Unity
 					token.m_Permissions.Add(permission);
 				}
 			}
-			AccessToken.CurrentAccessToken = token;
-			Dictionary<string, object> answer = new Dictionary<string, object> { { "user_id", token.UserId }, { "access_token", token.TokenString }, { "granted_permissions", token.m_Permissions } };
-			File.WriteAllText(KeptLogInPath, Json.Serialize(answer));
-			Answer(callback, answer);
+			EngineLoop.AnswerLater(1f, () =>
+			{
+				AccessToken.CurrentAccessToken = token;
+				Dictionary<string, object> answer = new Dictionary<string, object> { { "user_id", token.UserId }, { "access_token", token.TokenString }, { "granted_permissions", token.m_Permissions } };
+				File.WriteAllText(KeptLogInPath, Json.Serialize(answer));
+				Answer(callback, answer);
+			});
 		}
 
 		public static void LogOut()
@@ -183,7 +193,11 @@ namespace Facebook.Unity
 			string first = parts.Count > 0 ? parts[0] : string.Empty;
 			string second = parts.Count > 1 ? parts[1] : null;
 			object answer = null;
-			if (method == HttpMethod.DELETE)
+			if (query.StartsWith("http", StringComparison.Ordinal) && host < 0)
+			{
+				answer = new Dictionary<string, object> { { "id", query } };
+			}
+			else if (method == HttpMethod.DELETE)
 			{
 				answer = new Dictionary<string, object> { { "success", true } };
 			}

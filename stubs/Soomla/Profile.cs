@@ -1,5 +1,5 @@
-// Stand-in for the Soomla Profile SDK (Soomla is absent): log-in and log-out with Facebook hand on to the
-// Facebook stand-in (Facebook.Unity.FB) and fire the ProfileEvents that src/ listens to.
+// Stand-in for the Soomla Profile SDK (Soomla is absent): initialising starts the Facebook stand-in (Facebook.Unity.FB,
+// which restores a kept log-in), log-in and log-out hand on to it, and each fires the ProfileEvents that src/ listens to.
 using System;
 using Facebook.Unity;
 
@@ -42,7 +42,7 @@ namespace Soomla.Profile
 
 		public static void Initialize()
 		{
-			ProfileEvents.OnSoomlaProfileInitialized();
+			FB.Init(() => ProfileEvents.OnSoomlaProfileInitialized());
 		}
 
 		public static void Login(Provider provider)

@@ -23,12 +23,12 @@ namespace UnityEngine
 	public class Animator : Behaviour
 	{
 		// A copy (Instantiate) shares the controller's states but starts with fresh parameters in the entry state.
-		[NonSerialized] readonly HashSet<string> m_Triggers = new HashSet<string>();
+		[NonSerialized] readonly List<string> m_Triggers = new List<string>();	// in the order they were set
 		[NonSerialized] readonly Dictionary<string, bool> m_Bools = new Dictionary<string, bool>();
 		[NonSerialized] string m_State;
 		readonly Dictionary<string, StateMachineBehaviour[]> m_States = new Dictionary<string, StateMachineBehaviour[]>();
 
-		public void SetTrigger(string name) { m_Triggers.Add(name); }
+		public void SetTrigger(string name) { if (!m_Triggers.Contains(name)) { m_Triggers.Add(name); } }
 		public void SetBool(string name, bool value) { m_Bools[name] = value; }
 		public bool GetBool(string name) { bool v; return m_Bools.TryGetValue(name, out v) && v; }
 
@@ -43,9 +43,9 @@ namespace UnityEngine
 		public bool IsTriggerSet(string name) { return m_Triggers.Contains(name); }
 
 		// The animators' step in a frame, after the scripts' Update (EngineLoop or the start calls this once a frame):
-		// in each animator a set trigger that leads into a state is used up, the old state's behaviours get OnStateExit
-		// and the new one's OnStateEnter; otherwise the current state's behaviours get OnStateUpdate. A disabled
-		// animator goes back to its entry state, as in Unity.
+		// in each animator the first set trigger that leads into a state is used up, the old state's behaviours get
+		// OnStateExit and the new one's OnStateEnter; otherwise the current state's behaviours get OnStateUpdate. A
+		// disabled animator goes back to its entry state, as in Unity.
 		public static void UpdateAll()
 		{
 			foreach (GameObject go in EngineLoop.AllObjects)
@@ -118,10 +118,13 @@ namespace UnityEngine
 		public float normalizedTime { get; set; }
 	}
 
-	// Legacy animation: a clip's state is made when it is first named; playing only marks it.
+	// Legacy animation: a clip's state is made when it is first named; playing only marks it. The clips are assets that
+	// a copy (Instantiate) shares; the states are each animation's own.
 	public class Animation : Behaviour
 	{
+		readonly Dictionary<string, AnimationClip> m_Clips = new Dictionary<string, AnimationClip>();
 		[NonSerialized] readonly Dictionary<string, AnimationState> m_States = new Dictionary<string, AnimationState>();
+		[NonSerialized] string m_Playing;
 
 		public AnimationCullingType cullingType { get; set; } = AnimationCullingType.BasedOnRenderers;
 		public bool isPlaying { get; private set; }
@@ -133,15 +136,22 @@ namespace UnityEngine
 				AnimationState s;
 				if (!m_States.TryGetValue(name, out s))
 				{
-					s = new AnimationState { name = name, clip = new AnimationClip { name = name } };
+					AnimationClip clip;
+					if (!m_Clips.TryGetValue(name, out clip))
+					{
+						clip = new AnimationClip { name = name };
+						m_Clips[name] = clip;
+					}
+					s = new AnimationState { name = name, clip = clip };
 					m_States[name] = s;
 				}
 				return s;
 			}
 		}
 
+		public bool IsPlaying(string name) { return isPlaying && m_Playing == name; }
 		public bool Play() { isPlaying = true; return true; }
-		public bool Play(string animation) { return Play(); }
+		public bool Play(string animation) { m_Playing = animation; return Play(); }
 		public AnimationState PlayQueued(string animation)
 		{
 			if (!isPlaying)

@@ -8,8 +8,11 @@ namespace UnityEngine
 		public bool enabled { get; set; } = true;
 	}
 
+	// the box the start tests contacts with (centre and size in the object's space)
 	public class BoxCollider : Collider
 	{
+		public Vector3 center { get; set; }
+		public Vector3 size { get; set; } = Vector3.one;
 	}
 
 	public class SphereCollider : Collider
@@ -23,8 +26,18 @@ namespace UnityEngine
 		public Vector3 velocity { get; set; }
 		public bool isKinematic { get; set; }
 		public bool useGravity { get; set; } = true;
-		public void AddForce(Vector3 force, ForceMode mode) { }
-		public void AddForce(float x, float y, float z, ForceMode mode) { }
+		public float mass { get; set; } = 1f;
+
+		// an impulse changes the velocity at once (force / mass); nothing else moves the body (the start works out a
+		// flight from its velocity and delivers the contacts on the way)
+		public void AddForce(Vector3 force, ForceMode mode)
+		{
+			if (mode == ForceMode.Impulse || mode == ForceMode.VelocityChange)
+			{
+				velocity += mode == ForceMode.Impulse ? force / mass : force;
+			}
+		}
+		public void AddForce(float x, float y, float z, ForceMode mode) { AddForce(new Vector3(x, y, z), mode); }
 	}
 
 	// What OnCollisionEnter receives; the start makes one from the other body's collider.

@@ -164,6 +164,7 @@ namespace StandIn.Server
 			response.StatusCode = status;
 			response.ContentType = type;
 			response.ContentLength64 = data.Length;
+			response.KeepAlive = false;	// no connection outlives a restart of the server
 			response.OutputStream.Write(data, 0, data.Length);
 			response.Close();
 			return status;

@@ -25,6 +25,7 @@ namespace UnityEngine
 		static readonly List<KeyValuePair<Object, double>> s_Destroys = new List<KeyValuePair<Object, double>>();
 		static readonly Dictionary<string, Action> s_Scenes = new Dictionary<string, Action>();
 		static readonly List<AsyncOperation> s_PendingOps = new List<AsyncOperation>();
+		static readonly List<KeyValuePair<double, Action>> s_Answers = new List<KeyValuePair<double, Action>>();
 		static string s_PendingScene;
 		static bool s_InFrame, s_QuitSent;
 		static double s_Time, s_UnscaledTime;
@@ -101,6 +102,7 @@ namespace UnityEngine
 
 				ProcessDestroys();
 				RunStarts();
+				RunAnswers();
 				CallAll("Update");
 				RunCoroutines();
 				RunInvokes();
@@ -143,6 +145,7 @@ namespace UnityEngine
 			s_Destroys.Clear();
 			s_Scenes.Clear();
 			s_PendingOps.Clear();
+			s_Answers.Clear();
 			s_PendingScene = null;
 			s_QuitSent = false;
 			QuitRequested = false;
@@ -168,7 +171,8 @@ namespace UnityEngine
 			}
 		}
 
-		// OnApplicationQuit to every live script, then PlayerPrefs are saved (once; also done when Application.Quit is called)
+		// OnApplicationQuit to every live script, then the scene is torn down (OnDisable, OnDestroy) as Unity does when the
+		// player quits, then PlayerPrefs are saved (once; also done when Application.Quit is called)
 		public static void SendApplicationQuit()
 		{
 			if (s_QuitSent)
@@ -181,6 +185,13 @@ namespace UnityEngine
 				if (!mb.m_Destroyed)
 				{
 					Messages.Call(mb, "OnApplicationQuit");
+				}
+			}
+			foreach (GameObject go in s_Objects.ToArray())
+			{
+				if (go.m_Transform.m_Parent == null)
+				{
+					DestroyNow(go);
 				}
 			}
 			PlayerPrefs.SaveIfLoaded();
@@ -282,6 +293,31 @@ namespace UnityEngine
 				if (mb.m_Started && Runs(mb))
 				{
 					Messages.Call(mb, message);
+				}
+			}
+		}
+
+		// Not Unity's: an SDK stand-in's answer that arrives later, as a native callback does (e.g. a sign-in dialog's);
+		// it runs before the scripts' Update of the first frame `seconds` after now
+		internal static void AnswerLater(float seconds, Action answer)
+		{
+			s_Answers.Add(new KeyValuePair<double, Action>(s_UnscaledTime + seconds, answer));
+		}
+
+		static void RunAnswers()
+		{
+			foreach (KeyValuePair<double, Action> a in s_Answers.ToArray())
+			{
+				if (a.Key <= s_UnscaledTime + Eps && s_Answers.Remove(a))
+				{
+					try
+					{
+						a.Value();
+					}
+					catch (Exception e)
+					{
+						Debug.LogException(e);
+					}
 				}
 			}
 		}

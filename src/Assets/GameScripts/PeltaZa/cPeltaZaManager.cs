@@ -580,6 +580,14 @@ namespace ElneRex.Store
 
         public void ResetStoreState()
         {
+            // Every item back to a nil balance (which also unequips it)
+            foreach (KeyValuePair<string, object> balance in Soomla.Store.StoreInventory.BuildLocalItemBalances())
+            {
+                if ((int)balance.Value > 0)
+                {
+                    Soomla.Store.StoreInventory.TakeItem(balance.Key, (int)balance.Value);
+                }
+            }
         }
 
         // Called by a button press on the restore panel

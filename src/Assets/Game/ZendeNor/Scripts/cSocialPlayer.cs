@@ -593,7 +593,7 @@ namespace ElneRex.ZendeNor
       {
         if (kvp.Key == eSocialType.SOCIAL_SELF || (int)kvp.Key == 0)//GOGGLE
           continue;
-        if (kvp.Key == eSocialType.SOCIAL_FACEBOOK && includeFacebookID)
+        if (kvp.Key == eSocialType.SOCIAL_FACEBOOK && !includeFacebookID)
           continue;
 
         if (useEncryption)

@@ -388,7 +388,7 @@ namespace ElneRex.Sync
                         {
                             Debug.Log("Signed out of FB as a result of a conflict");
                             OnDownloadedDataError();
-                            yield return null;
+                            yield break;
                         }
                         
                     }

@@ -297,7 +297,7 @@ namespace ElneRex.ZendeNor
             } 
             else 
             { 
-                if(m_State >= eFacebookState.STATE_LOGGING_IN) // busy state, but more than that are also in progress
+                if(m_State > eFacebookState.STATE_LOGGING_IN) // busy state, but more than that are also in progress
                 { m_State = eFacebookState.STATE_NOT_LOGGED_IN; } 
             }
 

@@ -31,12 +31,13 @@ namespace ElneRex.ZendeNor.FFFacebook
 			return ToStrings(Json.Deserialize(response) as Dictionary<string, object>);
 		}
 
-		// The friends of /me?fields=...,friends... (under friends.data) or of a list answer (under data).
+		// The friends of /me?fields=...,friends... or ...,invitable_friends... (under friends.data or
+		// invitable_friends.data) or of a list answer (under data).
 		public static List<object> DeserializeJSONFriends(string response)
 		{
 			Dictionary<string, object> answer = Json.Deserialize(response) as Dictionary<string, object>;
 			object value;
-			if (answer != null && answer.TryGetValue("friends", out value))
+			if (answer != null && (answer.TryGetValue("friends", out value) || answer.TryGetValue("invitable_friends", out value)))
 			{
 				answer = value as Dictionary<string, object>;
 			}

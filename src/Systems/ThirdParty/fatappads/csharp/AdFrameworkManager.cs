@@ -69,6 +69,7 @@ public class AdFrameworkManager : MonoBehaviour
 	{
 		int amount = 0;
 		m_Rewards.TryGetValue (currency, out amount);
+		m_Rewards.Remove (currency);
 		return amount;
 	}
 	

@@ -96,6 +96,7 @@ namespace ElneRex.RemoteData {
 
 		// track how many times we try and do the crc download
 		private int m_CRCAttempts = 0;
+		private Coroutine m_CRCDownload = null;		// the running crc download
 		
 		// store the remote data sources
 		private Dictionary<string, cRemoteData> m_RemoteDataSources = new Dictionary<string, cRemoteData>();
@@ -402,7 +403,7 @@ namespace ElneRex.RemoteData {
 			if( m_CRCAttempts <= 10 )
 			{
 				// start downloading
-				StartCoroutine( DoCRCDownload() );
+				m_CRCDownload = StartCoroutine( DoCRCDownload() );
 				SetDownloadState( eState.STATE_DOWNLOAD_CRC_REQUESTED );
 			}
 		}
@@ -898,7 +899,7 @@ namespace ElneRex.RemoteData {
 			if( String.Compare( m_ConfigCRCName, crcName ) == 0 )
 			{
 				Dictionary< string, object > jsonData = remoteData.ParseJsonString();
-				if( jsonData.ContainsKey( m_ConfigCRCName ) )
+				if( jsonData != null && jsonData.ContainsKey( m_ConfigCRCName ) )
 				{
 					Dictionary< string, object > configJson = jsonData[ m_ConfigCRCName ] as Dictionary<string, object>;
 			
@@ -937,7 +938,7 @@ namespace ElneRex.RemoteData {
 						// We have flagged that the CDN's have changed and this basically means that we should
 						// restart everything, incase any assets have changed as part of it
 						m_ForceRestartOfComponents = true;
-						StopCoroutine( DoCRCDownload() );
+						StopCoroutine( m_CRCDownload );
 				
 						// set state back initially
 						SetDownloadState( eState.STATE_DOWNLOAD_CRC_REQUEST );
@@ -953,7 +954,7 @@ namespace ElneRex.RemoteData {
 					}
 				}
 				// misc data
-				else if( jsonData.ContainsKey( "misc" ) )
+				else if( jsonData != null && jsonData.ContainsKey( "misc" ) )
 				{
 					Dictionary<string, object> misc = jsonData[ "misc" ] as Dictionary<string, object>;
 					if( misc != null )
