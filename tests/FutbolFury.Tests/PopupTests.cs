@@ -174,6 +174,11 @@ namespace FutbolFury.Tests
 		{
 			string data = TestGame.Start();
 			Assert.Equal(cGameManager.eState.TITLE_SCREEN_MENU, Game.GameState);
+			// the server answers in real time: frames run until the news is in the cache (10 s at most)
+			for (System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew(); !File.Exists(Path.Combine(data, "ffmessage01.dat")) && clock.ElapsedMilliseconds < 10000; )
+			{
+				Game.Frames(1);
+			}
 			Restart(data);
 			Assert.Equal(cGameManager.eState.FFMESSAGE_SCREEN, Game.GameState);
 			cFFMessageScreen news = UnityEngine.Object.FindObjectOfType<cFFMessageScreen>();
