@@ -18,30 +18,13 @@ namespace FutbolFury.Tests
 
 		static int Keys { get { return Master.m_StoreManager.GetItemBalance("currency_keys"); } }
 
-		// what the game prints (its Debug lines) while `lines` run
-		static string Printed(params string[] lines)
-		{
-			var sw = new StringWriter();
-			TextWriter was = Console.Out;
-			Console.SetOut(sw);
-			try
-			{
-				TestGame.Run(lines);
-			}
-			finally
-			{
-				Console.SetOut(was);
-			}
-			return sw.ToString();
-		}
-
 		// a match from the title screen to its end: the simulation's full time starts RESULTS_FINAL (the match cannot be
 		// played through yet, so that call is made here); then the results, the ladder and what comes after it
 		static string PlayMatch()
 		{
 			TestGame.Run("tap", "seconds 1");
 			Assert.Equal(cGameManager.eState.GAME_SIMULATION, Game.GameState);
-			return Printed("click cGameManager.StartState RESULTS_FINAL", "frames 30", "press RESULTS_FINAL_CONTINUE", "seconds 6");
+			return TestGame.Printed("click cGameManager.StartState RESULTS_FINAL", "frames 30", "press RESULTS_FINAL_CONTINUE", "seconds 6");
 		}
 
 		// a chance's shot missed: what cShootingManager does then (a run cannot be played to its shot yet)
@@ -94,7 +77,7 @@ namespace FutbolFury.Tests
 			string closed;
 			try
 			{
-				closed = Printed(choice, "frames 30");
+				closed = TestGame.Printed(choice, "frames 30");
 			}
 			finally
 			{

@@ -25,23 +25,6 @@ namespace FutbolFury.Tests
 			TestGame.Start(data);
 		}
 
-		// what the game prints to standard output (e.g. the engine's Application.OpenURL) while `lines` run
-		static string Printed(params string[] lines)
-		{
-			TextWriter stdout = Console.Out;
-			var sw = new StringWriter();
-			Console.SetOut(sw);
-			try
-			{
-				TestGame.Run(lines);
-			}
-			finally
-			{
-				Console.SetOut(stdout);
-			}
-			return sw.ToString();
-		}
-
 		// the player looks at the pitches and comes back to the title screen
 		static void BackToTitle()
 		{
@@ -80,7 +63,7 @@ namespace FutbolFury.Tests
 			Restart(data);
 			MatchEnds();
 			Assert.Equal(cGameManager.eState.RATE_ME_SCREEN, Game.GameState);
-			string printed = Printed("press RATE_ME_SCREEN_OK", "frames 10");
+			string printed = TestGame.Printed("press RATE_ME_SCREEN_OK", "frames 10");
 			Assert.Contains("OpenURL: market://details?id=" + Application.bundleIdentifier, printed);
 			Assert.Equal(cGameManager.eState.TITLE_SCREEN_MENU, Game.GameState);
 			Assert.Equal(new[] { cPage.ePage.TITLE_SCREEN }, Game.OpenPages());
@@ -138,6 +121,8 @@ namespace FutbolFury.Tests
 			Assert.Equal(cGameManager.eState.TITLE_SCREEN_MENU, Game.GameState);
 			Assert.DoesNotContain(cPage.ePage.ALLOW_NOTIFICATIONS_SCREEN, Game.OpenPages());
 			Restart(data);
+			// the news the first start may have fetched shows first
+			TestGame.Run("if FFMESSAGE_SCREEN press FF_MESSAGE_CLOSE", "frames 10");
 			Assert.True(Master.m_NotificationManager.ArePermissionsGranted());
 			Assert.True(Master.m_NotificationManager.CanScheduleNotifications());
 			for (int i = 0; i < 3; i++)
@@ -186,7 +171,7 @@ namespace FutbolFury.Tests
 			Assert.Equal("The cup is back: win three rounds to lift the trophy!", news.m_Body.text);
 			Assert.True(news.m_TwoButtonLayout.activeSelf);
 
-			string printed = Printed("press FF_MESSAGE_OK", "frames 10");
+			string printed = TestGame.Printed("press FF_MESSAGE_OK", "frames 10");
 			Assert.Contains("OpenURL: https://news.example/futbolfury", printed);
 			Assert.Equal(cGameManager.eState.TITLE_SCREEN_MENU, Game.GameState);
 			Assert.Equal(new[] { cPage.ePage.TITLE_SCREEN }, Game.OpenPages());

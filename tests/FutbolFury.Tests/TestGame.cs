@@ -1,5 +1,7 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using FutbolFury.Host;
 
 namespace FutbolFury.Tests
@@ -16,6 +18,13 @@ namespace FutbolFury.Tests
 			Game.Out = TextWriter.Null;
 			Game.Start();
 			Game.Frames(60);
+			// the server answers in real time while frames run as fast as they can: as on a phone, the remote data is in
+			// (or has failed) before the player goes on, so that what a test sees does not hang on the machine's speed
+			for (Stopwatch clock = Stopwatch.StartNew(); !File.Exists(Path.Combine(dataPath, "ffads01.dat")) && clock.ElapsedMilliseconds < 5000; )
+			{
+				Game.Frames(1);
+				Thread.Sleep(1);
+			}
 			return dataPath;
 		}
 
@@ -25,6 +34,23 @@ namespace FutbolFury.Tests
 			{
 				Game.Run(line);
 			}
+		}
+
+		// what the game prints to standard output (its Debug lines, Application.OpenURL) while `lines` run
+		public static string Printed(params string[] lines)
+		{
+			StringWriter printed = new StringWriter();
+			TextWriter stdout = Console.Out;
+			Console.SetOut(printed);
+			try
+			{
+				Run(lines);
+			}
+			finally
+			{
+				Console.SetOut(stdout);
+			}
+			return printed.ToString();
 		}
 	}
 }
