@@ -261,16 +261,15 @@ namespace FutbolFury.Host
 			Out.WriteLine(reached != null ? reached + " after " + (frames / (float)FramesPerSecond).ToString("0.0", CultureInfo.InvariantCulture) + " s" : "no " + names + " after " + seconds + " s");
 		}
 
-		// the first of NAMES (A|B|...) that is the game state, or a page that is open with no page in transition
+		// the first of NAMES (A|B|...) that is the game state, or else, with no page in transition, an open page or an
+		// object on screen (active) of that name (e.g. the simulation's SpinAgain button)
 		static string Reached(string names)
 		{
 			foreach (string name in names.Split('|'))
 			{
-				if (!Enum.IsDefined(typeof(cGameManager.eState), name) && !Enum.IsDefined(typeof(cPage.ePage), name))
-				{
-					throw new ArgumentException(name + " is neither a game state nor a page");
-				}
-				if (GameState?.ToString() == name || (OpenPages().Exists(p => p.ToString() == name) && !cMasterManager.GetInstance().m_UIMAnager.IsTransitioning()))
+				bool stateOrPage = Enum.IsDefined(typeof(cGameManager.eState), name) || Enum.IsDefined(typeof(cPage.ePage), name);
+				bool settled = !cMasterManager.GetInstance().m_UIMAnager.IsTransitioning();
+				if (GameState?.ToString() == name || (settled && (stateOrPage ? OpenPages().Exists(p => p.ToString() == name) : Find(name).activeInHierarchy)))
 				{
 					return name;
 				}
