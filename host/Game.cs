@@ -438,8 +438,9 @@ namespace FutbolFury.Host
 			}
 		}
 
-		// what the match shows: the simulation's clock, words and buttons; in a run the lane, stamina, blockers still to
-		// pass and each obstacle (lane, metres ahead); in a shot where the arrow points on the goal line, and its power
+		// what the match shows: the simulation's clock, words and buttons; the penalty rounds; in a run the lane, stamina,
+		// blockers still to pass and each obstacle (lane, metres ahead); in a shot where the arrow points on the goal line,
+		// and its power
 		static void Match(StringBuilder sb)
 		{
 			foreach (cGameSimulation g in UnityEngine.Object.FindObjectsOfType<cGameSimulation>())
@@ -455,6 +456,22 @@ namespace FutbolFury.Host
 				}
 				shown.RemoveAll(n => n == null);
 				sb.AppendLine("simulation: " + g.m_GameTimer.GetTimeAsString() + " " + string.Join(", ", shown));
+			}
+			cTournamentManager t = cMasterManager.GetInstance().m_TournamentManager;
+			if (t.ArePenaltiesActive() || t.HavePenaltiesCompleted())
+			{
+				// each side's penalty rounds (1 scored, 0 missed, . not taken): three, then sudden death's latest
+				var shots = new StringBuilder();
+				foreach (bool player in new[] { true, false })
+				{
+					shots.Append(player ? "player" : ", opponent");
+					for (int r = 0; r < 4; r++)
+					{
+						int score = t.GetPenaltyScoreForRound(player, r);
+						shots.Append(score < 0 ? " ." : " " + score);
+					}
+				}
+				sb.AppendLine("penalties: " + shots + (t.IsSuddenDeathMode() ? " (sudden death)" : ""));
 			}
 			cCharacterController c = cMasterManager.GetInstance().m_CharacterManager.m_CharacterController;
 			if (GameState == cGameManager.eState.RUNNING && c != null)

@@ -25,6 +25,8 @@ namespace FutbolFury.Tests
 				Game.Frames(1);
 				Thread.Sleep(1);
 			}
+			// from here on the game's draws are the same at every run, so that a test's path through a match is too
+			UnityEngine.Random.InitState(1);
 			return dataPath;
 		}
 
