@@ -1,6 +1,8 @@
 // Not part of the game: the animation clips the scenes' animator controllers would play. A state entered through a
 // trigger plays for the clip's length, then does what the clip's end does in the game's animator: the behaviours of the
 // state it leads into (e.g. cPageStaticOn) take over, and an animation event calls its method on the animator's object.
+// A Pose is a clip's first keyframe: the transforms it animates start where the scene placed them.
+using System;
 using UnityEngine;
 
 namespace FutbolFury.Host
@@ -59,6 +61,26 @@ namespace FutbolFury.Host
 			foreach (StateMachineBehaviour b in m_Next)
 			{
 				b.OnStateEnter(animator, stateInfo, layerIndex);
+			}
+		}
+	}
+
+	public class Pose : StateMachineBehaviour
+	{
+		readonly Transform[] m_Transforms;
+		readonly Vector3[] m_Positions;
+
+		public Pose(params Transform[] transforms)
+		{
+			m_Transforms = transforms;
+			m_Positions = Array.ConvertAll(transforms, t => t.localPosition);
+		}
+
+		public override void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+		{
+			for (int i = 0; i < m_Transforms.Length; i++)
+			{
+				m_Transforms[i].localPosition = m_Positions[i];
 			}
 		}
 	}

@@ -429,7 +429,7 @@ namespace FutbolFury.Host
 				s.m_EndPosition = new Vector3(0f, 700f, 0f);
 			});
 			Add<cGiftAnimationTrigger>(box, t => t.m_FreeGiftScreen = screen);
-			animator.AddState("OpenBox", new Clip(1f, "AnimationComplete"));
+			animator.AddState("OpenBox", new Pose(prizes), new Clip(1f, "AnimationComplete"));
 			screen.m_NextButton = Btn(c, cButton.eButton.FREE_GIFT_LEAVE, true, 0f, -600f).gameObject;
 		}
 

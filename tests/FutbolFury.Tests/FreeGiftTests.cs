@@ -68,6 +68,27 @@ namespace FutbolFury.Tests
 		}
 
 		[Fact]
+		public void ASecondGiftOfSeveralKeysInOneSessionReachesTheBalanceAndShowsTheNextButton()
+		{
+			// as remote data would: the next gift 40 s after the first, and only two keys to draw
+			TestGame.Start();
+			Gift.m_FreeGiftTimeIntervals[0] = 40;
+			Gift.m_FreeGiftItems[0].m_Weighting = Gift.m_FreeGiftItems[2].m_Weighting = 0;
+			cFreeGiftScreen screen = Screen();
+			Wait(300);
+			OpenGift(screen);
+			cMasterManager.GetInstance().m_StoreManager.TakeItem("currency_keys", 3);
+			TestGame.Run("press FREE_GIFT_LEAVE", "seconds 1", "if ALLOW_NOTIFICATIONS_SCREEN press ALLOW_NOTIFICATIONS_LATER", "seconds 1");
+
+			// the keys fly out of the box again and reach the balance
+			Wait(40);
+			OpenGift(screen);
+			Assert.Equal("You've won 2 Keys!", screen.m_RewardText.text);
+			Assert.Equal(2, Keys);
+			Assert.True(screen.m_NextButton.activeSelf);
+		}
+
+		[Fact]
 		public void TheGiftIsNotReadyBeforeItsSavedTimerRunsOutAndTheIntervalsComeFromRemoteData()
 		{
 			string data = TestGame.Start();
