@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using FutbolFury.Host;
+using UnityEngine;
 using Xunit;
 using Achievement = ElneRex.SaveData.cSaveDataComponent_Achievements.cAchievements.eAchievements;
 
@@ -135,6 +136,27 @@ namespace FutbolFury.Tests
 			Assert.True(MatchPlayer.PlayUntil(() => Master.m_ShootingManager.GetState() == cShootingManager.eState.PENALTY_AI, 20f));
 			Assert.True(Master.m_ShootingManager.m_PenaltiesDefendPanelObject.activeInHierarchy);
 			Assert.True(MatchPlayer.PlayUntil(() => Tournament.GetPenaltyScoreForRound(false, 0) != -1, 20f));
+		}
+
+		[Fact]
+		public void AfterAShootoutThatEndsOnTheOpponentsKickTheDiveButtonsAreGoneInTheNextMatch()
+		{
+			// the player's penalties all score, so the shootout ends on a kick of the opponent's that misses
+			TestGame.Start();
+			MatchPlayer.TutorialsDone();
+			MatchPlayer.Reset(aimAt: 3f, lazy: true);
+			RookieCupScores.m_QuarterFinalScore = new[] { 0 };
+			TestGame.Run("tap");
+			Assert.True(MatchPlayer.PlayUntil(cGameManager.eState.PENALITES));
+			Assert.True(MatchPlayer.PlayUntil(cGameManager.eState.RESULTS_FINAL, 120f));
+			Assert.True(Tournament.IsPlayerTurnPenaltyShot());
+			GameObject panel = Master.m_ShootingManager.m_PenaltiesDefendPanelObject;
+			Assert.False(panel.activeInHierarchy);
+
+			// the semi-final plays its run
+			Assert.True(MatchPlayer.PlayUntil(() => Game.GameState == cGameManager.eState.RUNNING && Tournament.GetCurrentRound() == cTournamentManager.eRound.SEMI_FINAL, 120f));
+			Assert.False(panel.activeInHierarchy);
+			Assert.True(MatchPlayer.PlayUntil(cGameManager.eState.RESULTS_ROUND_UP, 60f));
 		}
 
 		[Fact]

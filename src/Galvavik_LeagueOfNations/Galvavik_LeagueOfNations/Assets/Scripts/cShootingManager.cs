@@ -307,6 +307,11 @@ public class cShootingManager : MonoBehaviour
 							cMasterManager.GetInstance().m_TournamentManager.ScorePointForRound(false);
 						}
 
+						if (m_PenaltiesDefendPanelObject)
+						{
+							m_PenaltiesDefendPanelObject.SetActive(false);
+						}
+
 						cMasterManager.GetInstance().m_GameManager.StartState(cGameManager.eState.RESULTS_ROUND_UP);
 
 					}
