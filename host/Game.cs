@@ -48,7 +48,10 @@ namespace FutbolFury.Host
 				// the stand-in server (CDN, database, avatars); FF_CDN names another folder of CDN files than the app's cdn/;
 				// FF_SERVER_DATA names a folder that keeps its documents
 				StandIn.Server.LocalServer.Start(Scenes.ServerPort, Environment.GetEnvironmentVariable("FF_CDN"), Environment.GetEnvironmentVariable("FF_SERVER_DATA"));
-				Environment.SetEnvironmentVariable("FB_PICTURE_URL", StandIn.Server.LocalServer.BaseUrl + "fb/{id}/picture");
+				if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("FB_PICTURE_URL")))
+				{
+					Environment.SetEnvironmentVariable("FB_PICTURE_URL", StandIn.Server.LocalServer.BaseUrl + "fb/{id}/picture");
+				}
 			}
 			s_LastState = null;
 			HasQuit = false;

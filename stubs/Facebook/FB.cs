@@ -1,10 +1,11 @@
 // Stand-in for the Facebook SDK's Facebook.Unity (the SDK is absent): a sign-in stand-in for one local user.
 // Log-in always succeeds for the user named by the environment variables FB_USER_ID, FB_USER_NAME and FB_ACCESS_TOKEN
 // (read at each log-in); graph requests are answered from that user, friends only from FB_FRIENDS and invitable friends
-// only from FB_INVITABLE_FRIENDS ("id:name,id:name"); picture urls come from FB_PICTURE_URL ("{id}" is replaced); a
+// only from FB_INVITABLE_FRIENDS ("id:name,id:name"), as they were at the log-in; picture urls come from FB_PICTURE_URL ("{id}" is replaced); a
 // full url (not the graph's) answers as a url node. Share, invite, app requests and likes complete at once and do
 // nothing else. Every callback is called synchronously, except the log-in's: its dialog answers a second later.
-// Like the SDK, the log-in is kept on the device (facebook-login.json in the data folder) and FB.Init restores it.
+// Like the SDK, the log-in is kept on the device (facebook-login.json in the data folder, with the user's name and
+// friends) and FB.Init restores it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -52,6 +53,9 @@ namespace Facebook.Unity
 		public IEnumerable<string> Permissions { get { return m_Permissions; } }
 
 		internal readonly List<string> m_Permissions = new List<string>();
+
+		// the account's name and friends: the values of FB_USER_NAME, FB_FRIENDS and FB_INVITABLE_FRIENDS at the log-in
+		internal readonly Dictionary<string, string> m_User = new Dictionary<string, string>();
 
 		internal AccessToken(string tokenString, string userId)
 		{
@@ -102,6 +106,10 @@ namespace Facebook.Unity
 				{
 					token.m_Permissions.Add((string)permission);
 				}
+				foreach (KeyValuePair<string, object> user in kept.ContainsKey("user") ? (Dictionary<string, object>)kept["user"] : new Dictionary<string, object>())
+				{
+					token.m_User[user.Key] = (string)user.Value;
+				}
 				AccessToken.CurrentAccessToken = token;
 			}
 			if (onInitComplete != null)
@@ -126,6 +134,9 @@ namespace Facebook.Unity
 		private static void LogIn(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
 		{
 			AccessToken token = new AccessToken(Env("FB_ACCESS_TOKEN", "local-access-token"), Env("FB_USER_ID", "10000001"));
+			token.m_User["FB_USER_NAME"] = Env("FB_USER_NAME", "Local Player");
+			token.m_User["FB_FRIENDS"] = Env("FB_FRIENDS", string.Empty);
+			token.m_User["FB_INVITABLE_FRIENDS"] = Env("FB_INVITABLE_FRIENDS", string.Empty);
 			AccessToken current = AccessToken.CurrentAccessToken;
 			if (current != null && current.UserId == token.UserId)
 			{
@@ -142,7 +153,7 @@ namespace Facebook.Unity
 			{
 				AccessToken.CurrentAccessToken = token;
 				Dictionary<string, object> answer = new Dictionary<string, object> { { "user_id", token.UserId }, { "access_token", token.TokenString }, { "granted_permissions", token.m_Permissions } };
-				File.WriteAllText(KeptLogInPath, Json.Serialize(answer));
+				File.WriteAllText(KeptLogInPath, Json.Serialize(new Dictionary<string, object>(answer) { { "user", token.m_User } }));
 				Answer(callback, answer);
 			});
 		}
@@ -312,14 +323,21 @@ namespace Facebook.Unity
 
 		private static Dictionary<string, object> Me()
 		{
-			return Person(AccessToken.CurrentAccessToken.UserId, Env("FB_USER_NAME", "Local Player"));
+			return Person(AccessToken.CurrentAccessToken.UserId, User("FB_USER_NAME", "Local Player"));
 		}
 
-		// "id:name,id:name" from the named variable.
+		// the logged-in user's value of the variable (a log-in kept by an older start has none: the environment's)
+		private static string User(string variable, string fallback)
+		{
+			string value;
+			return AccessToken.CurrentAccessToken.m_User.TryGetValue(variable, out value) ? value : Env(variable, fallback);
+		}
+
+		// "id:name,id:name" from the named variable, as the logged-in user has it.
 		private static List<Dictionary<string, object>> People(string variable)
 		{
 			List<Dictionary<string, object>> people = new List<Dictionary<string, object>>();
-			foreach (string entry in Env(variable, string.Empty).Split(',', StringSplitOptions.RemoveEmptyEntries))
+			foreach (string entry in User(variable, string.Empty).Split(',', StringSplitOptions.RemoveEmptyEntries))
 			{
 				int colon = entry.IndexOf(':');
 				string id = (colon < 0 ? entry : entry.Substring(0, colon)).Trim();

@@ -18,21 +18,21 @@ namespace FutbolFury.Tests
 
 		static int Keys { get { return Master.m_StoreManager.GetItemBalance("currency_keys"); } }
 
-		// a match from the title screen to its end: the simulation's full time starts RESULTS_FINAL (the match cannot be
-		// played through yet, so that call is made here); then the results, the ladder and what comes after it
+		// a match from the title screen played to its results by MatchPlayer (MatchTests.cs) and lost, so that the next
+		// is a new tournament: the opponent has two chances and both score; then the results, the ladder and what comes
+		// after it
 		static string PlayMatch()
 		{
-			TestGame.Run("tap", "seconds 1");
-			Assert.Equal(cGameManager.eState.GAME_SIMULATION, Game.GameState);
-			return TestGame.Printed("click cGameManager.StartState RESULTS_FINAL", "frames 30", "press RESULTS_FINAL_CONTINUE", "seconds 6");
-		}
-
-		// a chance's shot missed: what cShootingManager does then (a run cannot be played to its shot yet)
-		static void MissAShot()
-		{
-			Master.m_TournamentManager.EndRound(true);
-			Master.m_GameManager.StartState(cGameManager.eState.CONTINUE_BY_WATCHING_VIDEO_SCREEN);
-			TestGame.Run("frames 30");
+			MatchPlayer.Reset(lazy: true);
+			Master.m_TournamentManager.m_EnemyScoresPerCup[(int)cTournamentManager.eCup.ROOKIE_CUP].m_QuarterFinalScore = new[] { 2 };
+			TestGame.Run("tap");
+			Assert.True(MatchPlayer.PlayUntil(() =>
+			{
+				Master.m_TweakablesManager.m_EnemyGoalWeighting = 100;
+				Master.m_TweakablesManager.m_EnemyMissWeighting = 0;
+				return MatchPlayer.Shown(cPage.ePage.RESULTS_FINAL);
+			}));
+			return TestGame.Printed("press RESULTS_FINAL_CONTINUE", "seconds 6");
 		}
 
 		[Fact]
@@ -97,10 +97,13 @@ namespace FutbolFury.Tests
 		[Fact]
 		public void AContinueVideosRewardGivesTheMissedShotAgainOncePerRun()
 		{
+			// the player's shots are aimed 8 m right of the goal's centre: the first that is taken misses
 			TestGame.Start();
-			TestGame.Run("tap", "wait GAME_SIMULATION_GAME_START 30", "tap", "wait RUNNING 10");
-			MissAShot();
-			Assert.Equal(cGameManager.eState.CONTINUE_BY_WATCHING_VIDEO_SCREEN, Game.GameState);
+			MatchPlayer.TutorialsDone();
+			MatchPlayer.Reset(aimAt: 8f);
+			TestGame.Run("tap");
+			Assert.True(MatchPlayer.PlayUntil(cGameManager.eState.CONTINUE_BY_WATCHING_VIDEO_SCREEN, 1000f));
+			TestGame.Run("frames 30");
 			Assert.Contains(cPage.ePage.CONTINUE_WITH_VIDEO, Game.OpenPages());
 
 			TestGame.Run("message AdFramework RewardGivenCallBack {\"ContinueRun\":1}", "press CONTINUE_WATCHING_VIDEO_OK", "frames 30");
@@ -109,7 +112,7 @@ namespace FutbolFury.Tests
 			Assert.Equal(1, Master.m_PlayerSave.GetStatAsInt(cSaveDataComponent_Player.eStats.VIDEO_CONTINUE, cSaveDataComponent_Player.eStatType.RUN_STAT));
 
 			// a second miss in the same run goes to the round's results
-			MissAShot();
+			Assert.True(MatchPlayer.PlayUntil(() => Game.GameState != cGameManager.eState.SHOOTING, 20f));
 			Assert.Equal(cGameManager.eState.RESULTS_ROUND_UP, Game.GameState);
 		}
 
