@@ -33,6 +33,17 @@ namespace FutbolFury.Tests
 			return (string[])Save.GetTournamentTeams().Clone();
 		}
 
+		// a quarter-final with the tutorials done, where the opponent has no chance and every run ends in a tackle: a 0 - 0
+		// that goes to penalties, the player's shot into the corner
+		static void StartADrawnQuarterFinal()
+		{
+			TestGame.Start();
+			MatchPlayer.TutorialsDone();
+			MatchPlayer.Reset(aimAt: 3f, lazy: true);
+			RookieCupScores.m_QuarterFinalScore = new[] { 0 };
+			TestGame.Run("tap");
+		}
+
 		[Fact]
 		public void ATournamentIsPlayedFromTheQuarterFinalToTheCup()
 		{
@@ -113,11 +124,7 @@ namespace FutbolFury.Tests
 		[Fact]
 		public void ADrawAtFullTimeGoesToPenaltiesWhereThePlayerShootsFirst()
 		{
-			TestGame.Start();
-			MatchPlayer.TutorialsDone();
-			MatchPlayer.Reset(aimAt: 3f, lazy: true);
-			RookieCupScores.m_QuarterFinalScore = new[] { 0 };
-			TestGame.Run("tap");
+			StartADrawnQuarterFinal();
 			cGameSimulation simulation = UnityEngine.Object.FindObjectOfType<cGameSimulation>();
 
 			Assert.True(MatchPlayer.PlayUntil(() => simulation.m_GameText.m_PenaltiesText.activeInHierarchy));
@@ -142,11 +149,7 @@ namespace FutbolFury.Tests
 		public void AfterAShootoutThatEndsOnTheOpponentsKickTheDiveButtonsAreGoneInTheNextMatch()
 		{
 			// the player's penalties all score, so the shootout ends on a kick of the opponent's that misses
-			TestGame.Start();
-			MatchPlayer.TutorialsDone();
-			MatchPlayer.Reset(aimAt: 3f, lazy: true);
-			RookieCupScores.m_QuarterFinalScore = new[] { 0 };
-			TestGame.Run("tap");
+			StartADrawnQuarterFinal();
 			Assert.True(MatchPlayer.PlayUntil(cGameManager.eState.PENALITES));
 			Assert.True(MatchPlayer.PlayUntil(cGameManager.eState.RESULTS_FINAL, 120f));
 			Assert.True(Tournament.IsPlayerTurnPenaltyShot());
