@@ -1,9 +1,10 @@
 // Stand-in for the Facebook SDK's Facebook.Unity (the SDK is absent): a sign-in stand-in for one local user.
 // Log-in always succeeds for the user named by the environment variables FB_USER_ID, FB_USER_NAME and FB_ACCESS_TOKEN
 // (read at each log-in); graph requests are answered from that user, friends only from FB_FRIENDS and invitable friends
-// only from FB_INVITABLE_FRIENDS ("id:name,id:name"), as they were at the log-in; picture urls come from FB_PICTURE_URL ("{id}" is replaced); a
-// full url (not the graph's) answers as a url node. Share, invite, app requests and likes complete at once and do
-// nothing else. Every callback is called synchronously, except the log-in's: its dialog answers a second later.
+// only from FB_INVITABLE_FRIENDS ("id:name,id:name"), as they were at the log-in; picture urls come from FB_PICTURE_URL
+// ("{id}" is replaced); a full url (not the graph's) answers as a url node. Share, invite, app requests and likes
+// complete at once and do nothing else. Every callback is called synchronously, except the log-in's: its dialog
+// answers a second later.
 // Like the SDK, the log-in is kept on the device (facebook-login.json in the data folder, with the user's name and
 // friends) and FB.Init restores it.
 using System;

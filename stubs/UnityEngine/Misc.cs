@@ -1,7 +1,8 @@
 // Stand-in for the rest of UnityEngine that src/ names (Unity is absent): AndroidJavaClass, AndroidJavaObject and
 // AndroidJavaException (there is no Java here: a call prints its class, method and arguments and does nothing else;
-// it gives a blank Java object, named after the call, where one is asked for, else the default value); Social with its local user (there is no Game Center on Android: signing in fails);
-// and UnityEngine.Profiling, a namespace that src/ imports but calls nothing in.
+// it gives a blank Java object, named after the call, where one is asked for, else the default value); Social with its
+// local user (there is no Game Center on Android: signing in fails); and UnityEngine.Profiling, a namespace that src/
+// imports but calls nothing in.
 using System;
 using UnityEngine.SocialPlatforms;
 
