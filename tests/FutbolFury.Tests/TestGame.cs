@@ -1,6 +1,9 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using FutbolFury.Host;
 
@@ -25,9 +28,51 @@ namespace FutbolFury.Tests
 				Game.Frames(1);
 				Thread.Sleep(1);
 			}
-			// from here on the game's draws are the same at every run, so that a test's path through a match is too
+			// from here on the game's draws are the same at every run, so that a test's path through a match is too: Unity's
+			// and the shuffle bags' (which seed from the clock)
 			UnityEngine.Random.InitState(1);
+			foreach (UnityEngine.GameObject go in UnityEngine.EngineLoop.AllObjects)
+			{
+				foreach (UnityEngine.MonoBehaviour m in go.GetComponents<UnityEngine.MonoBehaviour>())
+				{
+					Reseed(m, new HashSet<object>());
+				}
+			}
 			return dataPath;
+		}
+
+		// gives each shuffle bag that `o` holds (in its fields, their lists and the game's own classes they hold) a fixed seed
+		static void Reseed(object o, HashSet<object> seen)
+		{
+			for (Type t = o.GetType(); t != null && t.Assembly == typeof(cShuffleBag<>).Assembly; t = t.BaseType)
+			{
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					object v = f.GetValue(o);
+					if (v == null || v is UnityEngine.Object || v is string || !seen.Add(v))
+					{
+						continue;
+					}
+					if (v.GetType().IsGenericType && v.GetType().GetGenericTypeDefinition() == typeof(cShuffleBag<>))
+					{
+						v.GetType().GetField("m_Random", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(v, new Random(1));
+					}
+					else if (v is IEnumerable list && !v.GetType().IsValueType)
+					{
+						foreach (object item in list)
+						{
+							if (item != null && !(item is UnityEngine.Object) && !item.GetType().IsValueType && seen.Add(item))
+							{
+								Reseed(item, seen);
+							}
+						}
+					}
+					else if (!v.GetType().IsValueType)
+					{
+						Reseed(v, seen);
+					}
+				}
+			}
 		}
 
 		public static void Run(params string[] lines)
