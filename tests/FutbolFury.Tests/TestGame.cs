@@ -31,11 +31,12 @@ namespace FutbolFury.Tests
 			// from here on the game's draws are the same at every run, so that a test's path through a match is too: Unity's
 			// and the shuffle bags' (which seed from the clock)
 			UnityEngine.Random.InitState(1);
+			HashSet<object> seen = new HashSet<object>(ReferenceEqualityComparer.Instance);
 			foreach (UnityEngine.GameObject go in UnityEngine.EngineLoop.AllObjects)
 			{
 				foreach (UnityEngine.MonoBehaviour m in go.GetComponents<UnityEngine.MonoBehaviour>())
 				{
-					Reseed(m, new HashSet<object>());
+					Reseed(m, seen);
 				}
 			}
 			return dataPath;
@@ -44,33 +45,29 @@ namespace FutbolFury.Tests
 		// gives each shuffle bag that `o` holds (in its fields, their lists and the game's own classes they hold) a fixed seed
 		static void Reseed(object o, HashSet<object> seen)
 		{
+			if (o == null || o is string || o.GetType().IsValueType || !seen.Add(o))
+			{
+				return;
+			}
+			if (o.GetType().IsGenericType && o.GetType().GetGenericTypeDefinition() == typeof(cShuffleBag<>))
+			{
+				o.GetType().GetField("m_Random", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(o, new Random(1));
+				return;
+			}
+			if (o is IEnumerable list)
+			{
+				foreach (object item in list)
+				{
+					Reseed(item is UnityEngine.Object ? null : item, seen);
+				}
+				return;
+			}
 			for (Type t = o.GetType(); t != null && t.Assembly == typeof(cShuffleBag<>).Assembly; t = t.BaseType)
 			{
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					object v = f.GetValue(o);
-					if (v == null || v is UnityEngine.Object || v is string || !seen.Add(v))
-					{
-						continue;
-					}
-					if (v.GetType().IsGenericType && v.GetType().GetGenericTypeDefinition() == typeof(cShuffleBag<>))
-					{
-						v.GetType().GetField("m_Random", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(v, new Random(1));
-					}
-					else if (v is IEnumerable list && !v.GetType().IsValueType)
-					{
-						foreach (object item in list)
-						{
-							if (item != null && !(item is UnityEngine.Object) && !item.GetType().IsValueType && seen.Add(item))
-							{
-								Reseed(item, seen);
-							}
-						}
-					}
-					else if (!v.GetType().IsValueType)
-					{
-						Reseed(v, seen);
-					}
+					Reseed(v is UnityEngine.Object ? null : v, seen);
 				}
 			}
 		}
