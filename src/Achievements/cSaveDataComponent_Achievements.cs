@@ -254,7 +254,7 @@ namespace ElneRex.SaveData
 			for(int i=0;i<nAchievementCount;++i)
 			{
 				
-				if(saveData.m_AchievementProgressData[i] >= 1f)
+				if(saveData.m_AchievementProgressData[i] >= 100f)
 				{
 					achievementResults.Add(cAchievements.achievementIDs[i], saveData.m_AchievementProgressData[i]);
 				}									

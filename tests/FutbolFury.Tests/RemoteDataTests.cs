@@ -91,6 +91,27 @@ namespace FutbolFury.Tests
 			Game.Frames(30);
 			Assert.Equal(70, Tweakables().m_EnemyGoalWeighting);
 			Assert.Equal(saved, Remote("tweakables").GetSavedCRCValue());
+
+			// a file that matches its CRC but is not XML: its listeners still hear that it was processed, the tweakables
+			// keep their values and the CRC is not saved, so it is fetched again
+			System.Collections.Generic.List<string> processed = new System.Collections.Generic.List<string>();
+			Action<cRemoteData, string> listener = (remote, name) => processed.Add(name);
+			cRemoteData.OnRemoteDataProcessed += listener;
+			try
+			{
+				Put(cdn, "tweakables.xml", "<tweakables><enemyGoalWeighting>90");
+				Game.Frames(301);
+				EngineLoop.SendApplicationPause(false);
+				Until(() => Fetched("tweakables.xml") == 3 && !Remote("tweakables").IsDownloading());
+				Game.Frames(30);
+			}
+			finally
+			{
+				cRemoteData.OnRemoteDataProcessed -= listener;
+			}
+			Assert.Contains("tweakables", processed);
+			Assert.Equal(70, Tweakables().m_EnemyGoalWeighting);
+			Assert.Equal(saved, Remote("tweakables").GetSavedCRCValue());
 		}
 
 		[Fact]

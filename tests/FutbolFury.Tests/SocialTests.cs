@@ -158,6 +158,40 @@ namespace FutbolFury.Tests
 		}
 
 		[Fact]
+		public void ARemoteStoreThatFailsItsChecksumIsNotTakenAndItsNewerVersionIsNotAdopted()
+		{
+			string me = NewId();
+			SetUser(me, "Sam Player");
+			TestGame.Start();
+			FFSyncStore.Put(me, "{\"store\":{\"sd_v\":\"50\",\"balances\":\"[1]" + new ElneRex.SimplerAES().Encrypt("{\"currency_keys\":5}") + "\"}}");
+			TestGame.Run("press SETTINGS_SCREEN_ENTER", "frames 20");
+			ToggleFacebook();
+			Until(() => RewardsDone() && Revision(me) > 2);
+			// only the log-in reward; the local save version stays below the remote one, so the device that holds that
+			// progress still wins the next sync
+			Assert.Equal(1, Keys);
+			Assert.True(ElneRex.SaveData.cSaveDataManager.GetInstance().GetSaveDataVersion() < 50);
+		}
+
+		[Fact]
+		public void ARefreshWhoseReplyIsNotAJsonObjectLeavesTheDatabaseFreeForTheNextRequest()
+		{
+			string me = NewId();
+			SetUser(me, "Sam Player");
+			TestGame.Start();
+			TestGame.Run("press SETTINGS_SCREEN_ENTER", "frames 20");
+			ToggleFacebook();
+			Until(() => RewardsDone() && Revision(me) > 1);
+			TestGame.Run("frames 5");
+			cFFDatabaseController database = cFFDatabaseController.GetInstance();
+			database.m_DatabaseLoginServer = LocalServer.Authority + "/fb/1/picture";
+			database.RequestMyData();
+			Assert.True(database.IsBusy());
+			Until(() => !database.IsBusy());
+			Assert.False(database.IsBusy());
+		}
+
+		[Fact]
 		public void AnotherAccountOnTheDeviceRaisesTheConflictAndTheChoiceIsHonoured()
 		{
 			string other = NewId();
@@ -235,6 +269,45 @@ namespace FutbolFury.Tests
 			board.RequestRefresh(true);
 			Until(() => Leaderboard().Contains("1. "));
 			Assert.Equal("leaderboard (ALL_TIME_HIGHSCORES): 1. Ana 9, 2. Ben 5, 3. Me 3", Leaderboard());
+		}
+			foreach (bool weekly in new[] { true, false })
+			{
+				IComparer<cSocialPlayer> first = weekly ? cSocialPlayer.SortByLeaderboardScore("Main") : cSocialPlayer.SortByAllTimeHighscore("Main");
+				IComparer<cSocialPlayer> last = weekly ? cSocialPlayer.SortByLeaderboardScore("Main", 0, cSocialPlayerManager.eEqualResult.ME_LAST) : cSocialPlayer.SortByAllTimeHighscore("Main", cSocialPlayerManager.eEqualResult.ME_LAST);
+				Assert.Equal(new[] { -1, 1, 1, -1, 0, 0 }, new[] { first.Compare(mine, anas), first.Compare(anas, mine), last.Compare(mine, anas), last.Compare(anas, mine), first.Compare(anas, bens), last.Compare(bens, anas) });
+			}
+
+			// a native rank is kept once known, then only a better one; a Soomla id goes to the account it names
+			Assert.Equal(cSocialPlayerManager.eSetScoreResult.HIGHSCORE_UPDATED, anas.SetHighscore(9, "Main", -1, 4));
+			Assert.Equal(cSocialPlayerManager.eSetScoreResult.NO_CHANGE, anas.SetHighscore(9, "Main", -1, 6));
+			anas.AddSoomlaUID(ana, "soomla-ana");
+			Assert.Equal("soomla-ana", anas.GetPlayerDataForID(ana).SoomlaUID);
+		}
+
+		[Fact]
+		public void FriendsDocumentsWithKeyedScoresAndHighscoresReachTheLeaderboards()
+		{
+			string me = NewId(), ana = NewId();
+			SetUser(me, "Sam Player", ana + ":Ana Lopez");
+			TestGame.Start();
+			Uploaded(ana, 3, 3);
+			// Ana's document keeps this week's score and her best under the leaderboard's name
+			Dictionary<string, object> doc = (Dictionary<string, object>)((Dictionary<string, object>)typeof(FFSyncStore).GetField("s_Docs", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))[ana];
+			doc["scores"] = new List<object> { new Dictionary<string, object> { { "Main", 4L } } };
+			doc["highscores"] = new Dictionary<string, object> { { "Main", 9L } };
+			TestGame.Run("press SETTINGS_SCREEN_ENTER", "frames 20");
+			ToggleFacebook();
+			Until(RewardsDone);
+			TestGame.Run("press SETTINGS_SCREEN_LEAVE", "frames 10");
+			cMasterManager.GetInstance().m_UIMAnager.ShowPage(cPage.ePage.RESULTS_FINAL);
+			Until(() => Leaderboard().Contains("1. "));
+			Assert.Equal("leaderboard (WEEKLY_SCORES): 1. Ana 4, 2. Me 0", Leaderboard());
+
+			cLeaderboardDisplay board = UnityEngine.Object.FindObjectOfType<cLeaderboardDisplay>();
+			board.m_DisplayType = cLeaderboardDisplay.eLeaderboardDisplayType.ALL_TIME_HIGHSCORES;
+			board.RequestRefresh(true);
+			Until(() => Leaderboard().Contains("1. "));
+			Assert.Equal("leaderboard (ALL_TIME_HIGHSCORES): 1. Ana 9, 2. Me 0", Leaderboard());
 		}
 
 		[Fact]

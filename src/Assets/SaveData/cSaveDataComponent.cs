@@ -92,9 +92,8 @@ namespace ElneRex.SaveData
 			{
 				ElneRex.Sync.cFFDatabaseController.OnDatabaseUploadGameData += OnDatabaseUploadGameData;
 				ElneRex.Sync.cFFDatabaseController.OnDatabaseDownloadGameData += OnDatabaseDownloadGameData;
+				m_bLinked = true;
 			}
-			
-			m_bLinked = true;
 		}
 		protected void OnDatabaseUploadGameData(Dictionary<string, object> dict)
 		{
@@ -293,7 +292,20 @@ namespace ElneRex.SaveData
 			var data = System.Convert.FromBase64String(str);
 			using(MemoryStream memoryStream = new MemoryStream(data))
 			{
-				return new BinaryFormatter().Deserialize(memoryStream);
+				return new BinaryFormatter { Binder = new cSaveDataBinder() }.Deserialize(memoryStream);
+			}
+		}
+		// downloaded data may only hold the game's save data classes and the enums in them
+		sealed class cSaveDataBinder : System.Runtime.Serialization.SerializationBinder
+		{
+			public override System.Type BindToType(string assemblyName, string typeName)
+			{
+				System.Type type = typeof(cSaveData).Assembly.GetType(typeName);
+				if(type == null || !(type.IsEnum || typeof(cSaveData).IsAssignableFrom(type)))
+				{
+					throw new System.Runtime.Serialization.SerializationException("Not save data: " + typeName);
+				}
+				return type;
 			}
 		}
 		public string GetXMLSerialisationString()

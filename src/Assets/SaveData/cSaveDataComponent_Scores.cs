@@ -33,11 +33,17 @@ namespace ElneRex.SaveData
 			}
 			public void UpdateSocialData()
 			{
-				m_HighestLevel = cSocialPlayerManager.GetInstance ().GetMe ().GetPlayerGameData ().GetHighestLevel ();
+				if(cSocialPlayerManager.GetInstance() != null)
+				{
+					m_HighestLevel = cSocialPlayerManager.GetInstance ().GetMe ().GetPlayerGameData ().GetHighestLevel ();
+				}
 			}
 			public void LoadSocialData()
 			{
-				cSocialPlayerManager.GetInstance ().GetMe ().GetPlayerGameData ().UpdateHighestLevel (m_HighestLevel, cSocialPlayerGameData.eUpdateDataRules.ONLY_IF_LARGER);
+				if(cSocialPlayerManager.GetInstance() != null)
+				{
+					cSocialPlayerManager.GetInstance ().GetMe ().GetPlayerGameData ().UpdateHighestLevel (m_HighestLevel, cSocialPlayerGameData.eUpdateDataRules.ONLY_IF_LARGER);
+				}
 			}
 
 

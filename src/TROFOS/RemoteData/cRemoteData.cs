@@ -172,7 +172,7 @@ namespace ElneRex.RemoteData
 			if( node != null )
 			{
 				int value = defaultValue;
-				int.TryParse( node.InnerText, out value);
+				if( !int.TryParse( node.InnerText, out value) ) value = defaultValue;
 				return value;
 			}
 
@@ -193,7 +193,7 @@ namespace ElneRex.RemoteData
 			
 			string textValue = passedNode.Attributes[attributeName].Value;
 			int value = defaultValue;
-			int.TryParse(textValue, out value);
+			if( !int.TryParse(textValue, out value) ) value = defaultValue;
 			return value;
 		}
 
@@ -209,7 +209,7 @@ namespace ElneRex.RemoteData
 			if( node != null )
 			{
 				float value = defaultValue;
-				float.TryParse( node.InnerText, out value);
+				if( !float.TryParse( node.InnerText, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value) ) value = defaultValue;
 				return value;
 			}
 			
@@ -231,7 +231,7 @@ namespace ElneRex.RemoteData
 			
 			string textValue = passedNode.Attributes[attributeName].Value;
 			float value = defaultValue;
-			float.TryParse(textValue, out value);
+			if( !float.TryParse(textValue, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value) ) value = defaultValue;
 			return value;
 		}
 
@@ -247,7 +247,7 @@ namespace ElneRex.RemoteData
 			if( node != null )
 			{
 				bool value = defaultValue;
-				bool.TryParse( node.InnerText, out value);
+				if( !bool.TryParse( node.InnerText, out value) ) value = defaultValue;
 				return value;
 			}
 			
@@ -306,7 +306,7 @@ namespace ElneRex.RemoteData
 				url+=randomSeed;
 			}
 
-			WWW request = new WWW(url);
+			using WWW request = new WWW(url);
 			yield return request;
 			
 			if( !request.isDone || !String.IsNullOrEmpty(request.error) )
@@ -331,13 +331,13 @@ namespace ElneRex.RemoteData
 				
 				// Process Data
 				this.SetData(request.text);
+				this.SetCRCValue(hash);
 				this.SaveAsFile();
 				this.DataHasChanged();
-
-				this.SetCRCValue(hash);
 			}
 			catch
 			{
+				this.RemoteDataFailed();
 			}
 			m_DownloadStatus = eDownloadStatus.IDLE;
 			yield break;

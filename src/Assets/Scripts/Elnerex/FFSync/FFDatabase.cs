@@ -510,10 +510,11 @@ namespace ElneRex.Sync
 									    string messageNotNow    = "Not Now";
 									    string messageOK         = "OK";
 
-									    LocalizationManager.TryGetTermTranslation("UPDATE_HEADING_01", out messageTitle);
-									    LocalizationManager.TryGetTermTranslation("UPDATE_BODY_01", out messageBody);
-									    LocalizationManager.TryGetTermTranslation("UPDATE_BUTTON_01", out messageNotNow);
-									    LocalizationManager.TryGetTermTranslation("UPDATE_BUTTON_02", out messageOK);
+									    string translation;
+									    if(LocalizationManager.TryGetTermTranslation("UPDATE_HEADING_01", out translation)) messageTitle = translation;
+									    if(LocalizationManager.TryGetTermTranslation("UPDATE_BODY_01", out translation)) messageBody = translation;
+									    if(LocalizationManager.TryGetTermTranslation("UPDATE_BUTTON_01", out translation)) messageNotNow = translation;
+									    if(LocalizationManager.TryGetTermTranslation("UPDATE_BUTTON_02", out translation)) messageOK = translation;
 									    
 									    RalsaTro.GetInstance().ShowNativeAlert( RalsaTro.eNativeMessageType.NATIVE_MESSAGE_SUGGEST_UPDATE_VERSION, messageTitle, messageBody, messageNotNow, messageOK );
 								    }
@@ -530,8 +531,6 @@ namespace ElneRex.Sync
 					    bool bForceRemoteData = cFacebookManager.GetInstance().ShouldConflictAcceptRemoteData();
 					    if(remoteSaveDataVersion > thisSaveDataVersion || bForceRemoteData == true )
 					    {
-						    cSaveDataManager.GetInstance().SetSaveDataVersion( remoteSaveDataVersion, false );
-
 						    bool bDataChanged = false;
 						    bool bVerificationError = false;
 						
@@ -599,6 +598,7 @@ namespace ElneRex.Sync
 						
 						    if(bVerificationError == false )
 						    {
+							    cSaveDataManager.GetInstance().SetSaveDataVersion( remoteSaveDataVersion, false );
 							    m_LastUploadedSaveVersion = remoteSaveDataVersion;
 						    }
 					    }
@@ -630,6 +630,7 @@ namespace ElneRex.Sync
 		    }
 		    else
 		    {
+			    m_State = eState.STATE_NONE;
 			    if (bLogin == true)
 			    {
 				    RequestLogout();
@@ -817,7 +818,7 @@ namespace ElneRex.Sync
 									    player.SetHighscore(Convert.ToInt32 (doc[m_HighscoresKey]), "Main", -1 );
                                         }catch
 										{
-										    foreach (var highscore in ((List<object>) (doc[m_HighscoresKey])))
+										    foreach (var highscore in (doc[m_HighscoresKey] as List<object> ?? new List<object>()))
                                             {
                                                 int parsedScore = 0;
                                                 if (Int32.TryParse(Convert.ToString(highscore), out parsedScore))
@@ -864,18 +865,19 @@ namespace ElneRex.Sync
                                         List<object> scores = ((List<object>)doc[m_ScoresKey]);
                                         foreach(var score in scores)
 									    {
-										    //new leaderboard style
-										    if(score.GetType () == typeof(KeyValuePair<string, int>))
+										    //new leaderboard style ({"leaderboard name": score})
+										    if(score is Dictionary<string, object>)
 										    {
-											    KeyValuePair<string, int> scoreEntry = (KeyValuePair<string, int>)score;
-											
-											    if (isMe == true && acceptRemoteDataOnConflict == true)
+											    foreach(KeyValuePair<string, object> scoreEntry in (Dictionary<string, object>)score)
 											    {
-												    player.ForceScoreUpdate( Convert.ToInt32( scoreEntry.Value), scoreEntry.Key, rowCounter );
-											    }
-											    else
-											    {
-												    player.SetScoreFromExternalSource( Convert.ToInt32( scoreEntry.Value), scoreEntry.Key, rowCounter );
+												    if (isMe == true && acceptRemoteDataOnConflict == true)
+												    {
+													    player.ForceScoreUpdate( Convert.ToInt32( scoreEntry.Value), scoreEntry.Key, rowCounter );
+												    }
+												    else
+												    {
+													    player.SetScoreFromExternalSource( Convert.ToInt32( scoreEntry.Value), scoreEntry.Key, rowCounter );
+												    }
 											    }
 											
 											    rowCounter++; //legacy support
@@ -976,7 +978,7 @@ namespace ElneRex.Sync
 
 		    if (request.text.Length > 0)
 		    {
-			    IDictionary data = (Dictionary<string, object>)Facebook.MiniJSON.Json.Deserialize (request.text);
+			    IDictionary data = Facebook.MiniJSON.Json.Deserialize (request.text) as Dictionary<string, object>;
 			
 			    if (data != null)
 			    {

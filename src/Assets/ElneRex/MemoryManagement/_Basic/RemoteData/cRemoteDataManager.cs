@@ -417,7 +417,8 @@ namespace ElneRex.RemoteData {
 		// get slot landing downloss path
 		public string GetComponentPath ()
 		{
-			return "https://" + GetDownloadRoot () + "/" + m_RemoteGameName + "/" + m_RemotePlatformNameAndroid + "/";
+			string platformName = Application.platform == RuntimePlatform.IPhonePlayer ? ( Debug.isDebugBuild ? m_RemotePlatformNameIPhone_Dev : m_RemotePlatformNameIPhone ) : ( Debug.isDebugBuild ? m_RemotePlatformNameAndroid_Dev : m_RemotePlatformNameAndroid );
+			return "https://" + GetDownloadRoot () + "/" + m_RemoteGameName + "/" + platformName + "/";
 		}
 
 		// get the location of the bundles / etc
@@ -528,7 +529,7 @@ namespace ElneRex.RemoteData {
 			}
 			
 			// download crc
-			var request = new WWW( url );
+			using var request = new WWW( url );
 			yield return request;
 			
 			// fail, have another go?
