@@ -243,6 +243,10 @@ namespace FutbolFury.Tests
 			cMasterManager.GetInstance().m_UIMAnager.ShowPage(cPage.ePage.RESULTS_FINAL);
 			Until(() => Leaderboard().Contains("1. "));
 			Assert.Equal("leaderboard (WEEKLY_SCORES): 1. Ana 3, 2. Me 2, 3. Ben 1, 4. Dan 0", Leaderboard());
+
+			// the board scrolls down to the player's row, the second of four (a vertical position of 1 is the top)
+			TestGame.Run("seconds 2");
+			Assert.Equal(0.75, UnityEngine.Object.FindObjectOfType<cLeaderboardDisplay>().GetComponent<UnityEngine.UI.ScrollRect>().verticalNormalizedPosition, 3);
 		}
 
 		[Fact]
@@ -269,7 +273,21 @@ namespace FutbolFury.Tests
 			board.RequestRefresh(true);
 			Until(() => Leaderboard().Contains("1. "));
 			Assert.Equal("leaderboard (ALL_TIME_HIGHSCORES): 1. Ana 9, 2. Ben 5, 3. Me 3", Leaderboard());
-		}
+
+			// the older highscore sort orders the same list
+			cSocialPlayerManager players = cSocialPlayerManager.GetInstance();
+			cSocialPlayer mine = players.GetMe(), anas = players.GetSocialPlayerWithID(ana), bens = players.GetSocialPlayerWithID(ben);
+			players.SortListByScore("Main");
+			players.SortListByScore_Highscore("Main");
+			Assert.Same(anas, players.GetPlayerAtIndexForSocialService(0, eSocialType.SOCIAL_FACEBOOK));
+
+			// ties, this week's and all time: the player goes first or last, from either side of the comparison; two others
+			// are equal
+			bens.ForceScoreUpdate(2, "Main");
+			foreach (cSocialPlayer p in new[] { mine, anas, bens })
+			{
+				p.ForceHighScoreUpdate(9, "Main");
+			}
 			foreach (bool weekly in new[] { true, false })
 			{
 				IComparer<cSocialPlayer> first = weekly ? cSocialPlayer.SortByLeaderboardScore("Main") : cSocialPlayer.SortByAllTimeHighscore("Main");

@@ -744,7 +744,7 @@ namespace ElneRex
 			/// <param name="leaderboardName">The String Name of the leaderboard used so we can differentiate leaderboards of the same mode</param>
 			/// <param name="equalResolver">Used to give 'Priotity' to the Current Player in a sort. Prevents right blocks keeping themselves rather than  </param>
 			public void SortListByScore_Highscore(string leaderboardName, eEqualResult equalResolver = eEqualResult.ME_FIRST) {
-				SortGlobalListByAllTimeHighScore(leaderboardName, equalResolver);
+				SortListByAllTimeHighScore(leaderboardName, equalResolver);
 			}
 			/// <summary>
 			/// Sorts the list physically by all time high score (starting from the 0 index and all time 1) desc
@@ -919,6 +919,7 @@ namespace ElneRex
 						}
 						else if(tex.width == 8 && tex.height == 8)
 						{
+							Destroy(tex);
 							tex = GetDefaultTexture();
 						}
 						cSocialPlayer p = GetSocialPlayerWithID(id, true);
@@ -1502,6 +1503,7 @@ namespace ElneRex
 				if(m_GlobalSocialPlayers.Count > 0)
 				{
 					cNativeSocial.Agent.ClearGlobalLoadedLeaderboards();
+					m_GlobalSocialPlayers.Clear();
 				}
 			}
 			

@@ -36,7 +36,7 @@ namespace ElneRex.ZendeNor
 			}
 
 			DateTime utcNow = DateTime.UtcNow;
-			if ((utcNow - m_LastRefreshedTimestamp).TotalSeconds > m_TimeBetweenRefreshes)
+			if ((utcNow - m_LastRefreshedTimestamp).TotalSeconds >= m_TimeBetweenRefreshes)
 			{
 				return true;
 			}

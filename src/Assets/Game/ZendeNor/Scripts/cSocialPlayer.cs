@@ -115,18 +115,18 @@ namespace ElneRex.ZendeNor
                 }
                 else
                 {
-                  return 1;
+                  return y == cSocialPlayerManager.GetInstance().GetMe() ? 1 : 0;
                 }
               }
             case cSocialPlayerManager.eEqualResult.ME_LAST:
               {
-                if(y == cSocialPlayerManager.GetInstance().GetMe())
+                if(x == cSocialPlayerManager.GetInstance().GetMe())
                 {
                   return 1;
                 }
                 else
                 {
-                  return -1;
+                  return y == cSocialPlayerManager.GetInstance().GetMe() ? -1 : 0;
                 }
               }
           }
@@ -181,18 +181,18 @@ namespace ElneRex.ZendeNor
                           }
                           else
                           {
-                              return 1;
+                              return y == cSocialPlayerManager.GetInstance().GetMe() ? 1 : 0;
                           }
                       }
                   case cSocialPlayerManager.eEqualResult.ME_LAST:
                       {
-                          if (y == cSocialPlayerManager.GetInstance().GetMe())
+                          if (x == cSocialPlayerManager.GetInstance().GetMe())
                           {
                               return 1;
                           }
                           else
                           {
-                              return -1;
+                              return y == cSocialPlayerManager.GetInstance().GetMe() ? -1 : 0;
                           }
                       }
               }
@@ -227,7 +227,7 @@ namespace ElneRex.ZendeNor
     {
       foreach(KeyValuePair<eSocialType, cSocialPlayerData> kvp in m_PlayerData)
       {
-        if(string.Compare(kvp.Value.ID, socialId) != 0)
+        if(string.Compare(kvp.Value.ID, socialId) == 0)
         {
           kvp.Value.AddSoomlaUID(soomlaUID);
         }
@@ -564,7 +564,7 @@ namespace ElneRex.ZendeNor
           m_PlayerHighscores[leaderboardName].AdditionalData = additionalData;
           scoreUpdated = true;
         }
-        if (nativeRank < currentRank && nativeRank != -1)
+        if ((nativeRank < currentRank && nativeRank != -1) || (currentRank == -1 && nativeRank != -1))
         {
           m_PlayerHighscores[leaderboardName].NativeRank = nativeRank;
           scoreUpdated = true;

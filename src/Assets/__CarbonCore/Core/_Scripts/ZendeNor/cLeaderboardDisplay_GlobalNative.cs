@@ -52,8 +52,8 @@ namespace ElneRex.ZendeNor
 
 				ResetLeaderboardItems();
 				PopulateLeaderboard(numDisplayItemsNeeded);
-				PositionLeaderboardItems();
 				ShowGameCenterLoginIncentive(true); // true, as it can be external
+				PositionLeaderboardItems();
 				AfterRefresh();
 			}
 			else

@@ -86,6 +86,7 @@ namespace ElneRex.ZendeNor
             {
                 if(m_InvitableFriend.GetAvatar(socialType, ref m_Texture))
                 {
+                    if (m_Avatar.sprite != null) Destroy(m_Avatar.sprite);
                     m_Avatar.sprite = Sprite.Create(m_Texture, new Rect(0, 0, m_Texture.width, m_Texture.height), new Vector2(0.5f, 0.5f));
                 }
             }

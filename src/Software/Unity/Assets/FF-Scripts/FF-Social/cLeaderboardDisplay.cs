@@ -185,7 +185,7 @@ namespace ElneRex.ZendeNor
                 }
                 else if (m_ScrollType == eLeaderboardScrollType.SCROLL_VERTICAL)
                 {
-                    m_ScrollRect.verticalNormalizedPosition = Mathf.Lerp(0, m_NormalisedScrollPos, m_ScrollTimer / m_ScrollTime);
+                    m_ScrollRect.verticalNormalizedPosition = Mathf.Lerp(1, 1 - m_NormalisedScrollPos, m_ScrollTimer / m_ScrollTime);
                 }
 
                 if (m_ScrollTimer >= m_ScrollTime)
@@ -344,13 +344,13 @@ namespace ElneRex.ZendeNor
                 PopulateLeaderboard(numDisplayItemsNeeded);
                 #endregion
 
-                #region position items
-                PositionLeaderboardItems();
-                #endregion
-
                 //Trigger incentive display
                 ShowFacebookLoginIncentive(true);
                 ShowGameCenterLoginIncentive(true);
+
+                #region position items
+                PositionLeaderboardItems();
+                #endregion
 
                 AfterRefresh();
 
@@ -503,6 +503,7 @@ namespace ElneRex.ZendeNor
         protected virtual void PopulateLeaderboard(int numDisplayItemsNeeded)
         {
             m_NumActiveItems = 0;
+            m_MyPosition = 0;
 
             int index = 0;
             foreach (var item in m_LeaderboardItems)
@@ -562,7 +563,7 @@ namespace ElneRex.ZendeNor
 
                     if (m_ScrollType == eLeaderboardScrollType.SCROLL_VERTICAL)
                     {
-                        float height = m_ItemHeight * m_NumActiveItems;
+                        float height = m_ItemHeight * GetNumberOfActiveChildren();
 
                         //Set the size of the rect transform
                         m_RectTransform.sizeDelta = new Vector2(m_RectTransform.sizeDelta.x, height + (m_FirstItemPos * 2f));
@@ -582,7 +583,7 @@ namespace ElneRex.ZendeNor
                     }
                     else if (m_ScrollType == eLeaderboardScrollType.SCROLL_HORIZONTAL)
                     {
-                        float width = m_ItemWidth * m_NumActiveItems;
+                        float width = m_ItemWidth * GetNumberOfActiveChildren();
 
                         //Set the size of the rect transform
                         m_RectTransform.sizeDelta = new Vector2(width + m_FirstItemPos, m_RectTransform.sizeDelta.y);
