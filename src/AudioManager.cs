@@ -617,6 +617,7 @@ public class cAudioManager : MonoBehaviour
 			m_MusicSource[m_CurrentMusicSource].volume = 0.0f;
 			m_CurrentMusic = music;
 			m_fCurrentMusicFadeTime = m_MusicFadeTime;
+			m_fMusicFadeTimer = 0.0f;
 			if (m_bMusicEnabled)
 			{
 				m_MusicSource[m_CurrentMusicSource].Play();
@@ -675,6 +676,7 @@ public class cAudioManager : MonoBehaviour
 			m_MusicSource[m_CurrentMusicSource].volume = 0.0f;
 			m_CurrentMusic = music;
 			m_fCurrentMusicFadeTime = fFadeTime;
+			m_fMusicFadeTimer = 0.0f;
 			if (m_bMusicEnabled)
 			{
 				m_MusicSource[m_CurrentMusicSource].Play();
@@ -831,7 +833,7 @@ public class cAudioManager : MonoBehaviour
 		{
 			for(int i=0; i<m_Channels.Length; ++i)
 			{
-				if (m_SoundsPlayedOnChannel[i] == sound)
+				if (m_SoundsPlayedOnChannel[i] == sound && (m_Channels[i].isPlaying || m_ChannelAudioPaused[i]))
 				{
 					if (!bFadeOut)
 					{
@@ -1030,7 +1032,7 @@ public class cAudioManager : MonoBehaviour
 					}
 					else
 					{
-						return false;
+						continue;
 					}
 				}
 			}

@@ -279,6 +279,27 @@ namespace FutbolFury.Tests
 		}
 
 		[Fact]
+		public void AnObstaclePoolThatHasToGrowHandsOutANewObstacleActiveLikeAReusedOne()
+		{
+			TestGame.Start();
+			cObstaclePooler pool = Master.m_ObstaclesManager.m_EnemyBlockerPool;
+			var handedOut = new HashSet<cObstacle>();
+			for (int i = 0, pooled = pool.m_PooledObjects.Count; i < pooled + 2; i++)
+			{
+				cObstacle blocker = pool.GetPooledbject();
+				Assert.True(handedOut.Add(blocker));
+				Assert.True(blocker.gameObject.activeInHierarchy);
+			}
+
+			// the plain object pool grows the same way
+			cObjectPooler objects = new GameObject("Pool").AddComponent<cObjectPooler>();
+			objects.m_SourceObject = new GameObject("Template");
+			GameObject first = objects.GetPooledbject();
+			Assert.True(first.activeSelf);
+			Assert.NotSame(first, objects.GetPooledbject());
+		}
+
+		[Fact]
 		public void AShotIntoTheGoalScoresAndAWideOneMisses()
 		{
 			TestGame.Start();

@@ -202,6 +202,29 @@ namespace FutbolFury.Tests
 		}
 
 		[Fact]
+		public void MusicPlayedAfterAFadedStopFadesInAgain()
+		{
+			TestGame.Start();
+			cAudioManager audio = cAudioManager.GetInstance();
+			foreach (bool fadeGiven in new[] { false, true })
+			{
+				audio.StopMusic(true, 0.5f);
+				TestGame.Run("frames 30");
+				if (fadeGiven)
+				{
+					audio.PlayMusic(cAudioManager.eMusic.MAIN_MUSIC, true, 0.5f);
+				}
+				else
+				{
+					audio.PlayMusic(cAudioManager.eMusic.MAIN_MUSIC);
+				}
+				TestGame.Run("frames 1");
+				UnityEngine.AudioSource music = Array.Find(audio.GetComponentsInChildren<UnityEngine.AudioSource>(), s => s.name.StartsWith("Music_") && s.isPlaying);
+				Assert.InRange(music.volume, 0.01f, 0.2f);
+			}
+		}
+
+		[Fact]
 		public void BackButtonClosesTheTopPageThenQuitsOnTheTitle()
 		{
 			TestGame.Start();

@@ -226,6 +226,7 @@ namespace FutbolFury.Tests
 			Console.SetOut(console);
 			Assert.DoesNotContain("Exception", printed.ToString());
 			Assert.Equal(cTournamentManager.eRound.WON_THE_CUP, Tournament.GetCurrentRound());
+			Assert.True(Tournament.HasWonTheTrounament());
 			Assert.Equal(1, Save.GetNumTrophiesWon(cTournamentManager.eCup.ROOKIE_CUP));
 			Assert.True(Unlocked(Achievement.WIN_ROOKIE_CUP));
 			Assert.False(Unlocked(Achievement.WIN_ALL_CUPS));
@@ -242,6 +243,24 @@ namespace FutbolFury.Tests
 			Assert.False(Unlocked(Achievement.WIN_ALL_CUPS));
 			Save.IncreaseTrophiesWon(cTournamentManager.eCup.INVITATIONAL_CUP);
 			Assert.True(Unlocked(Achievement.WIN_ALL_CUPS));
+		}
+
+		[Fact]
+		public void TheRunningDifficultiesReadTheTweakablesDecimalsOnAPhoneWhoseLanguageWritesDecimalCommas()
+		{
+			System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try
+			{
+				TestGame.Start();
+			}
+			finally
+			{
+				System.Globalization.CultureInfo.CurrentCulture = culture;
+			}
+			// the CDN's runningDifficultyEasy: "2,7,5,3.5,10,0.8,..."
+			Assert.Equal(3.5f, Master.m_DifficultyManager.m_RunningDifficultyEasy.m_fDistanceFromBlockerToPlayer);
+			Assert.Equal(0.8f, Master.m_DifficultyManager.m_RunningDifficultyEasy.m_fLaneChangeDelayMin);
 		}
 
 		[Fact]

@@ -496,6 +496,7 @@ public class cButton : MonoBehaviour, IUIBackButtonListener
             {
                 if ( cMasterManager.GetInstance().m_CharacterManager.IsWaitingForPurchaseToComplete() )
                 {
+                    cMasterManager.GetInstance().m_UIMAnager.HidePage( cPage.ePage.CHANGE_CHARACTER_SURE );
                     return;
                 }
 
@@ -511,6 +512,7 @@ public class cButton : MonoBehaviour, IUIBackButtonListener
             {
                 if ( cMasterManager.GetInstance().m_CharacterManager.IsWaitingForPurchaseToComplete() )
                 {
+                    cMasterManager.GetInstance().m_UIMAnager.HidePage( cPage.ePage.CHANGE_CHARACTER_SURE );
                     return;
                 }
                 cMasterManager.GetInstance().m_CharacterManager.UpdateCharacterModel( false );

@@ -689,7 +689,7 @@ public class cCharacterController : MonoBehaviour, ITweakable
 
         m_TargetPositionX = m_CurrentPositionX;
         transform.localPosition = new Vector3(m_CurrentPositionX, 0, 0);
-        transform.localEulerAngles = VectorOne;
+        transform.localEulerAngles = Vector3.zero;
 
         m_BallStartRunLaneOffset = new Vector3(m_CurrentPositionX, 0.0f, 0.0f);
 
@@ -823,7 +823,7 @@ public class cCharacterController : MonoBehaviour, ITweakable
         m_Ball.transform.localEulerAngles = new Vector3(90.0f, 0.0f, 90.0f);
         m_Ball.transform.localScale = VectorOne;
         transform.localPosition = new Vector3(0, 0, -25.0f);
-        transform.localEulerAngles = VectorOne;
+        transform.localEulerAngles = Vector3.zero;
 
         // Reset parent transform
         m_Parent.position = new Vector3(0.0f, 0.0f, 0.0f);

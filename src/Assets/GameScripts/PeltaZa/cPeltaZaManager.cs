@@ -147,6 +147,10 @@ namespace ElneRex.Store
                     ++idx;
                 }
             }
+            else
+            {
+                DestroyImmediate(gameObject);
+            }
         }
 
         // Use this for initialization
@@ -262,8 +266,8 @@ namespace ElneRex.Store
             if (translate)
             {
                 string termName = string.Empty;
-                I2.Loc.LocalizationManager.TryGetTermTranslation(foundItem.Name, out termName);
-                return termName;
+                if (I2.Loc.LocalizationManager.TryGetTermTranslation(foundItem.Name, out termName))
+                    return termName;
             }
 
             return foundItem.Name;
@@ -285,8 +289,8 @@ namespace ElneRex.Store
             if (translate)
             {
                 string termValue = string.Empty;
-                I2.Loc.LocalizationManager.TryGetTermTranslation(foundItem.Description, out termValue);
-                return termValue;
+                if (I2.Loc.LocalizationManager.TryGetTermTranslation(foundItem.Description, out termValue))
+                    return termValue;
             }
 
             return foundItem.Description;

@@ -251,6 +251,11 @@ public class cCharacterSelectScreen : MonoBehaviour {
 
 	void Update () 
 	{
+		if (!m_HasBeenSetup)
+		{
+			return;
+		}
+
 		if (m_ScrollArrowButtonHeldDown >= 0)
 		{
 			m_ScrollArrowTimer += Time.deltaTime;
