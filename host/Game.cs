@@ -271,8 +271,9 @@ namespace FutbolFury.Host
 			foreach (string name in names.Split('|'))
 			{
 				bool stateOrPage = Enum.IsDefined(typeof(cGameManager.eState), name) || Enum.IsDefined(typeof(cPage.ePage), name);
-				bool settled = !cMasterManager.GetInstance().m_UIMAnager.IsTransitioning();
-				if (GameState?.ToString() == name || (settled && (stateOrPage ? OpenPages().Exists(p => p.ToString() == name) : Find(name).activeInHierarchy)))
+				cUIManager ui = cMasterManager.GetInstance() != null ? cMasterManager.GetInstance().m_UIMAnager : null;
+				bool settled = ui != null && !ui.IsTransitioning();
+				if (GameState?.ToString() == name || (settled && (stateOrPage ? OpenPages().Exists(p => p.ToString() == name) : Find(name, false)?.activeInHierarchy == true)))
 				{
 					return name;
 				}
@@ -360,7 +361,7 @@ namespace FutbolFury.Host
 		}
 
 		// an object by name, or by the end of its path ("Parent/Child"); an active one first
-		static GameObject Find(string path)
+		static GameObject Find(string path, bool required = true)
 		{
 			string[] parts = path.Split('/');
 			GameObject inactive = null;
@@ -382,7 +383,7 @@ namespace FutbolFury.Host
 					inactive = inactive ?? go;
 				}
 			}
-			return inactive ?? throw new ArgumentException("no object " + path);
+			return inactive ?? (required ? throw new ArgumentException("no object " + path) : null);
 		}
 
 		// what a camera does after drawing: OnPostRender on the enabled scripts of each enabled camera's object

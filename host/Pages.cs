@@ -527,6 +527,8 @@ namespace FutbolFury.Host
 
 		static void Settings(GameObject c)
 		{
+			// eleven buttons: their rows start high enough that the last is on the screen
+			s_ButtonRows[c] = -6;
 			cButton sound = Btn(c, cButton.eButton.TOGGLE_SOUND_AND_SFX);
 			cSoundEnabledText soundText = Add<cSoundEnabledText>(sound.gameObject, s => s.m_ButtonText = Label(sound.gameObject, "State", "", 0f, -60f));
 			sound.GetComponent<Button>().onClick.AddListener(soundText.UpdateButtonText);

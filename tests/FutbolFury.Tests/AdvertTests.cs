@@ -181,23 +181,31 @@ namespace FutbolFury.Tests
 		}
 
 		[Fact]
-		public void PlayTimeAddsUpOverStartsAndADuplicateAnalyticsManagerAddsNothing()
+		public void PlayTimeAddsUpOverStartsAndPausesAndALoadingSceneLoadedAgainAddsNoSecondManager()
 		{
 			string data = TestGame.Start();
 			Game.Quit();
 			long first = long.Parse(PlayerPrefs.GetString("PLAY_TIME"));
 			Assert.InRange(first, 0, 60);
 
-			// LoadingScene loaded again (as cGameManager does when the store is missing) brings a second manager, which
-			// goes at once
+			// LoadingScene loaded again (as cGameManager does when the store is missing) brings a second of each persistent
+			// manager, which goes at once
 			TestGame.Start(data);
 			Application.LoadLevel("LoadingScene");
 			TestGame.Run("seconds 2");
 			Assert.Equal(first.ToString(), PlayerPrefs.GetString("PLAY_TIME"));
 			Assert.NotEqual("3+ days", cAnalyticsManager.GetInstance().GetTimePlayedCategory());
+			Assert.Single(UnityEngine.Object.FindObjectsOfType<ElneRex.Store.cPeltaZaManager>());
+			Assert.Single(UnityEngine.Object.FindObjectsOfType<ElneRex.cUserNotificationManager>());
 			Thread.Sleep(1000);
+
+			// the app goes to the background (where the system may kill it): the play time so far is kept
+			EngineLoop.SendApplicationPause(true);
+			long paused = long.Parse(PlayerPrefs.GetString("PLAY_TIME"));
+			Assert.InRange(paused, first + 1, first + 60);
+			EngineLoop.SendApplicationPause(false);
 			Game.Quit();
-			Assert.InRange(long.Parse(PlayerPrefs.GetString("PLAY_TIME")), first + 1, first + 60);
+			Assert.InRange(long.Parse(PlayerPrefs.GetString("PLAY_TIME")), paused, paused + 1);
 		}
 	}
 }

@@ -265,7 +265,7 @@ namespace ElneRex
 			//#################################################################
 			private string FormatTimeLeftTillEndOfTournament(string text, int scheduledTimeInSeconds) {
 				if (ElneRex.Sync.cFFDatabaseController.GetInstance() == null) {
-					return string.Empty;
+					return text;
 				
 				}
 				string outputText = string.Empty;
@@ -595,6 +595,9 @@ namespace ElneRex
 			if (m_Instance == null) {
 				m_Instance = this;
 				m_Rules = GetComponent<cLocalNotificationManagerRules>();
+			} else {
+				DestroyImmediate(gameObject);
+				return;
 			}
 			
 			CancelAllNotifications();
