@@ -203,6 +203,7 @@ namespace FutbolFury.Tests
 			EngineLoop.SendApplicationPause(true);
 			long paused = long.Parse(PlayerPrefs.GetString("PLAY_TIME"));
 			Assert.InRange(paused, first + 1, first + 60);
+			Assert.Contains("PLAY_TIME\t" + paused, File.ReadAllText(Path.Combine(data, "playerprefs.txt")));
 			EngineLoop.SendApplicationPause(false);
 			Game.Quit();
 			Assert.InRange(long.Parse(PlayerPrefs.GetString("PLAY_TIME")), paused, paused + 1);

@@ -146,6 +146,16 @@ namespace FutbolFury.Tests
 			Until(() => Tweakables().m_EnemyGoalWeighting == 50);
 			Assert.Contains("config.json?", m_Log.ToString());
 			Assert.DoesNotContain("at ElneRex.RemoteData.", m_Log.ToString());
+
+			// the CDN saved by an earlier run is gone (the app now has another): the app's own is tried after it
+			data = TestGame.Start();
+			Until(Downloaded);
+			PlayerPrefs.SetString("main_cdns", "[\"127.0.0.1:9\"]");
+			Game.Quit();
+			Clear();
+			TestGame.Start(data);
+			Until(() => Fetched("crc.json") == 1);
+			Assert.Equal(1, Fetched("crc.json"));
 		}
 
 		[Fact]

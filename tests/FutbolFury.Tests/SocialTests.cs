@@ -189,6 +189,11 @@ namespace FutbolFury.Tests
 			Assert.True(database.IsBusy());
 			Until(() => !database.IsBusy());
 			Assert.False(database.IsBusy());
+
+			// and the friends' documents still come
+			database.RefreshDataRequest(true);
+			Until(() => !database.IsBusy());
+			Assert.False(database.IsBusy());
 		}
 
 		[Fact]
@@ -247,6 +252,24 @@ namespace FutbolFury.Tests
 			// the board scrolls down to the player's row, the second of four (a vertical position of 1 is the top)
 			TestGame.Run("seconds 2");
 			Assert.Equal(0.75, UnityEngine.Object.FindObjectOfType<cLeaderboardDisplay>().GetComponent<UnityEngine.UI.ScrollRect>().verticalNormalizedPosition, 3);
+		}
+
+		[Fact]
+		public void LastWeeksResultsHoldEveryFriendWhoPlayedLastWeek()
+		{
+			string me = NewId(), ana = NewId();
+			SetUser(me, "Sam Player", ana + ":Ana Lopez");
+			TestGame.Start();
+			Uploaded(ana, 5, 5, 1);
+			Uploaded(me, 2, 2, 1);
+			TestGame.Run("press SETTINGS_SCREEN_ENTER", "frames 20");
+			ToggleFacebook();
+			Until(RewardsDone);
+			cSocialPlayerManager players = cSocialPlayerManager.GetInstance();
+			Until(() => !players.ShouldProcessWeeklyLeaderboards());
+			// Ana's 5 came before the player's 2
+			Assert.True(players.GetMyPositionForPreviousWeek("Main", 0, out int position));
+			Assert.Equal(1, position);
 		}
 
 		[Fact]
@@ -309,23 +332,26 @@ namespace FutbolFury.Tests
 			SetUser(me, "Sam Player", ana + ":Ana Lopez");
 			TestGame.Start();
 			Uploaded(ana, 3, 3);
-			// Ana's document keeps this week's score and her best under the leaderboard's name
-			Dictionary<string, object> doc = (Dictionary<string, object>)((Dictionary<string, object>)typeof(FFSyncStore).GetField("s_Docs", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))[ana];
+			Uploaded(me, 1, 1);
+			// Ana's document keeps this week's score and her best under the leaderboard's name, the player's his week's
+			Dictionary<string, object> docs = (Dictionary<string, object>)typeof(FFSyncStore).GetField("s_Docs", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+			Dictionary<string, object> doc = (Dictionary<string, object>)docs[ana];
 			doc["scores"] = new List<object> { new Dictionary<string, object> { { "Main", 4L } } };
 			doc["highscores"] = new Dictionary<string, object> { { "Main", 9L } };
+			((Dictionary<string, object>)docs[me])["scores"] = new List<object> { new Dictionary<string, object> { { "Main", 2L } } };
 			TestGame.Run("press SETTINGS_SCREEN_ENTER", "frames 20");
 			ToggleFacebook();
 			Until(RewardsDone);
 			TestGame.Run("press SETTINGS_SCREEN_LEAVE", "frames 10");
 			cMasterManager.GetInstance().m_UIMAnager.ShowPage(cPage.ePage.RESULTS_FINAL);
 			Until(() => Leaderboard().Contains("1. "));
-			Assert.Equal("leaderboard (WEEKLY_SCORES): 1. Ana 4, 2. Me 0", Leaderboard());
+			Assert.Equal("leaderboard (WEEKLY_SCORES): 1. Ana 4, 2. Me 2", Leaderboard());
 
 			cLeaderboardDisplay board = UnityEngine.Object.FindObjectOfType<cLeaderboardDisplay>();
 			board.m_DisplayType = cLeaderboardDisplay.eLeaderboardDisplayType.ALL_TIME_HIGHSCORES;
 			board.RequestRefresh(true);
 			Until(() => Leaderboard().Contains("1. "));
-			Assert.Equal("leaderboard (ALL_TIME_HIGHSCORES): 1. Ana 9, 2. Me 0", Leaderboard());
+			Assert.Equal("leaderboard (ALL_TIME_HIGHSCORES): 1. Ana 9, 2. Me 2", Leaderboard());
 		}
 
 		[Fact]

@@ -662,6 +662,7 @@ public class cCharacterController : MonoBehaviour, ITweakable
         m_TargetLane = newStartLane;
         m_fFieldBlockRepositionDistance = 0;
         m_fLaneChangeTimer = 0;
+        m_bLaneReverseMove = false;
 
         // Set position based on lane
         switch (newStartLane)

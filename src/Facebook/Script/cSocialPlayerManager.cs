@@ -1308,6 +1308,16 @@ namespace ElneRex
 						}
 					}
 				}
+
+				// the friends' scores are now this week's: processing the previous weeks must not move them again
+				int size2 = m_SocialPlayers.Count;
+				for(int j = 0; j < size2; j++)
+				{
+					if(m_SocialPlayers[j] != GetMe() && m_SocialPlayers[j].IsConnectedToSocialService(eSocialType.SOCIAL_FACEBOOK))
+					{
+						m_SocialPlayers[j].SetLastProcessedWeek(weekInDB);
+					}
+				}
 			}
 			
 			

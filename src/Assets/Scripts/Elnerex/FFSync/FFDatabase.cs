@@ -358,7 +358,7 @@ namespace ElneRex.Sync
 
 		    IDictionary data = Facebook.MiniJSON.Json.Deserialize(request.text) as IDictionary;
 
-		    m_MyData = data as Dictionary<string, object>;
+		    m_MyData = data as Dictionary<string, object> ?? m_MyData;
 
 		    if (data != null)
 		    {
@@ -436,14 +436,18 @@ namespace ElneRex.Sync
                     List<object> scores = ((List<object>)data[m_ScoresKey]);
                     foreach (var score in scores)
 				    {
-					    if (bForceUpdate == true)
+					    //new leaderboard style ({"leaderboard name": score}), or a legacy score of "Main"
+					    foreach (KeyValuePair<string, object> entry in score as Dictionary<string, object> ?? new Dictionary<string, object> { { "Main", score } })
 					    {
-						    cSocialPlayerManager.GetInstance ().GetMe ().ForceScoreUpdate (Convert.ToInt32 (score), "Main", counter);
-						    cSocialPlayerManager.GetInstance ().GetMe ().ForceHighScoreUpdate (Convert.ToInt32 (score), "Main");
-					    }
-					    else
-					    {
-						    cSocialPlayerManager.GetInstance().GetMe().SetScore(Convert.ToInt32(score), "Main", counter);
+						    if (bForceUpdate == true)
+						    {
+							    cSocialPlayerManager.GetInstance ().GetMe ().ForceScoreUpdate (Convert.ToInt32 (entry.Value), entry.Key, counter);
+							    cSocialPlayerManager.GetInstance ().GetMe ().ForceHighScoreUpdate (Convert.ToInt32 (entry.Value), entry.Key);
+						    }
+						    else
+						    {
+							    cSocialPlayerManager.GetInstance().GetMe().SetScore(Convert.ToInt32(entry.Value), entry.Key, counter);
+						    }
 					    }
 
 					    counter += 1;

@@ -167,9 +167,9 @@ namespace ElneRex.RemoteData {
 				}
 
 				// now check to see if we added any new cdns and will need to append them to the end
-				if( m_DownloadRoots.Count == 0 )
+				foreach( string s in m_InitialDownloadRoots )
 				{
-					foreach( string s in m_InitialDownloadRoots )
+					if( !m_DownloadRoots.Contains( s ) )
 					{
 						m_DownloadRoots.Add( s );
 					}

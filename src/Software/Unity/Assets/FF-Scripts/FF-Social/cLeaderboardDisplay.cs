@@ -576,6 +576,7 @@ namespace ElneRex.ZendeNor
                         for (int i = 0; i < numChildren; i++)
                         {
                             Transform child = m_AddItemsToObjectTransform.GetChild(i).transform;
+                            if (!child.gameObject.activeSelf) continue;
                             child.localPosition = targetPosVec;
                             child.localScale = new Vector3(1f, 1f, 1f);
                             targetPosVec.y -= m_ItemHeight;
@@ -595,6 +596,7 @@ namespace ElneRex.ZendeNor
                         for(int i = 0; i < numChildren; i++)
                         {
                             Transform child = m_AddItemsToObjectTransform.GetChild(i).transform;
+                            if (!child.gameObject.activeSelf) continue;
                             child.localPosition = targetPosVec;
                             child.localScale = new Vector3(1f, 1f, 1f);
                             targetPosVec.x += m_ItemWidth;
