@@ -118,12 +118,7 @@ namespace FutbolFury.Tests
 		public void TheGameStaysPlayableWhenTheCdnFails()
 		{
 			// the server is unreachable on a fresh install: the defaults stay, and the game plays
-			string data = Path.Combine(Path.GetTempPath(), "ff-test-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(data);
-			Environment.SetEnvironmentVariable("UNITY_DATA_PATH", data);
-			Environment.SetEnvironmentVariable("FF_SERVER_PORT", "0");
-			Game.Out = TextWriter.Null;
-			Game.Start();
+			string data = TestGame.Begin();
 			int port = Port();
 			LocalServer.Stop();
 			m_ServerChanged = true;

@@ -104,6 +104,26 @@ namespace FutbolFury.Tests
 			return string.Empty;
 		}
 
+		// logs in from the settings page, then opens the results page with its friends leaderboard
+		static void LogInAndShowTheLeaderboard()
+		{
+			TestGame.Run("press SETTINGS_SCREEN_ENTER", "frames 20");
+			ToggleFacebook();
+			Until(RewardsDone);
+			TestGame.Run("press SETTINGS_SCREEN_LEAVE", "frames 10");
+			cMasterManager.GetInstance().m_UIMAnager.ShowPage(cPage.ePage.RESULTS_FINAL);
+			Until(() => Leaderboard().Contains("1. "));
+		}
+
+		// the leaderboard switched to the best scores ever
+		static void ShowAllTime()
+		{
+			cLeaderboardDisplay board = UnityEngine.Object.FindObjectOfType<cLeaderboardDisplay>();
+			board.m_DisplayType = cLeaderboardDisplay.eLeaderboardDisplayType.ALL_TIME_HIGHSCORES;
+			board.RequestRefresh(true);
+			Until(() => Leaderboard().Contains("1. "));
+		}
+
 		[Fact]
 		public void LoggingInToFacebookLoadsFriendsAndGivesTheLogInRewardOnce()
 		{
@@ -241,12 +261,7 @@ namespace FutbolFury.Tests
 			Uploaded(ana, 3, 3);
 			Uploaded(ben, 1, 1);
 			Uploaded(me, 2, 2);
-			TestGame.Run("press SETTINGS_SCREEN_ENTER", "frames 20");
-			ToggleFacebook();
-			Until(RewardsDone);
-			TestGame.Run("press SETTINGS_SCREEN_LEAVE", "frames 10");
-			cMasterManager.GetInstance().m_UIMAnager.ShowPage(cPage.ePage.RESULTS_FINAL);
-			Until(() => Leaderboard().Contains("1. "));
+			LogInAndShowTheLeaderboard();
 			Assert.Equal("leaderboard (WEEKLY_SCORES): 1. Ana 3, 2. Me 2, 3. Ben 1, 4. Dan 0", Leaderboard());
 
 			// the board scrolls down to the player's row, the second of four (a vertical position of 1 is the top)
@@ -281,20 +296,12 @@ namespace FutbolFury.Tests
 			Uploaded(ana, 2, 9);
 			Uploaded(ben, 5, 5, 1);
 			Uploaded(me, 2, 3);
-			TestGame.Run("press SETTINGS_SCREEN_ENTER", "frames 20");
-			ToggleFacebook();
-			Until(RewardsDone);
-			TestGame.Run("press SETTINGS_SCREEN_LEAVE", "frames 10");
-			cMasterManager.GetInstance().m_UIMAnager.ShowPage(cPage.ePage.RESULTS_FINAL);
-			Until(() => Leaderboard().Contains("1. "));
+			LogInAndShowTheLeaderboard();
 			// this week: a tie puts the player first; a score from an older week counts nothing now
 			Assert.Equal("leaderboard (WEEKLY_SCORES): 1. Me 2, 2. Ana 2, 3. Ben 0", Leaderboard());
 
 			// all time: the best scores ever
-			cLeaderboardDisplay board = UnityEngine.Object.FindObjectOfType<cLeaderboardDisplay>();
-			board.m_DisplayType = cLeaderboardDisplay.eLeaderboardDisplayType.ALL_TIME_HIGHSCORES;
-			board.RequestRefresh(true);
-			Until(() => Leaderboard().Contains("1. "));
+			ShowAllTime();
 			Assert.Equal("leaderboard (ALL_TIME_HIGHSCORES): 1. Ana 9, 2. Ben 5, 3. Me 3", Leaderboard());
 
 			// the older highscore sort orders the same list
@@ -339,18 +346,10 @@ namespace FutbolFury.Tests
 			doc["scores"] = new List<object> { new Dictionary<string, object> { { "Main", 4L } } };
 			doc["highscores"] = new Dictionary<string, object> { { "Main", 9L } };
 			((Dictionary<string, object>)docs[me])["scores"] = new List<object> { new Dictionary<string, object> { { "Main", 2L } } };
-			TestGame.Run("press SETTINGS_SCREEN_ENTER", "frames 20");
-			ToggleFacebook();
-			Until(RewardsDone);
-			TestGame.Run("press SETTINGS_SCREEN_LEAVE", "frames 10");
-			cMasterManager.GetInstance().m_UIMAnager.ShowPage(cPage.ePage.RESULTS_FINAL);
-			Until(() => Leaderboard().Contains("1. "));
+			LogInAndShowTheLeaderboard();
 			Assert.Equal("leaderboard (WEEKLY_SCORES): 1. Ana 4, 2. Me 2", Leaderboard());
 
-			cLeaderboardDisplay board = UnityEngine.Object.FindObjectOfType<cLeaderboardDisplay>();
-			board.m_DisplayType = cLeaderboardDisplay.eLeaderboardDisplayType.ALL_TIME_HIGHSCORES;
-			board.RequestRefresh(true);
-			Until(() => Leaderboard().Contains("1. "));
+			ShowAllTime();
 			Assert.Equal("leaderboard (ALL_TIME_HIGHSCORES): 1. Ana 9, 2. Me 2", Leaderboard());
 		}
 

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using FutbolFury.Host;
 using Xunit;
@@ -18,13 +17,8 @@ namespace FutbolFury.Tests
 		[Fact]
 		public void AWaitFromTheFirstFramePassesOverNamesNotYetMadeAndReachesTheTitleScreen()
 		{
-			string data = Path.Combine(Path.GetTempPath(), "ff-test-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(data);
-			Environment.SetEnvironmentVariable("UNITY_DATA_PATH", data);
-			Environment.SetEnvironmentVariable("FF_SERVER_PORT", "0");
 			StringWriter output = new StringWriter();
-			Game.Out = output;
-			Game.Start();
+			TestGame.Begin(output: output);
 			Game.Run("wait NoSuchObject|TITLE_SCREEN_MENU 20");
 			Assert.Contains("TITLE_SCREEN_MENU after", output.ToString());
 		}

@@ -14,12 +14,7 @@ namespace FutbolFury.Tests
 	{
 		public static string Start(string dataPath = null)
 		{
-			dataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "ff-test-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(dataPath);
-			Environment.SetEnvironmentVariable("UNITY_DATA_PATH", dataPath);
-			Environment.SetEnvironmentVariable("FF_SERVER_PORT", "0");
-			Game.Out = TextWriter.Null;
-			Game.Start();
+			dataPath = Begin(dataPath);
 			Game.Frames(60);
 			// the server answers in real time while frames run as fast as they can: as on a phone, the remote data is in
 			// (or has failed) before the player goes on, so that what a test sees does not hang on the machine's speed
@@ -39,6 +34,18 @@ namespace FutbolFury.Tests
 					Reseed(m, seen);
 				}
 			}
+			return dataPath;
+		}
+
+		// the start's first frame, on a data folder of the test's own (or the one given); the start's output goes to `output`
+		public static string Begin(string dataPath = null, TextWriter output = null)
+		{
+			dataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "ff-test-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dataPath);
+			Environment.SetEnvironmentVariable("UNITY_DATA_PATH", dataPath);
+			Environment.SetEnvironmentVariable("FF_SERVER_PORT", "0");
+			Game.Out = output ?? TextWriter.Null;
+			Game.Start();
 			return dataPath;
 		}
 
