@@ -51,7 +51,7 @@ namespace ElneRex.SaveData
 			{
 				if(cSocialPlayerManager.GetInstance() != null)
 				{
-					int numLeaderboards = (int)cSocialPlayerManager.GetInstance().GetNumberOfLeaderboardModes();
+					int numLeaderboards = cSocialPlayerManager.GetInstance().GetNumberOfLeaderboardModes();
 					for(int i=0;i<numLeaderboards;++i)
 					{
 						m_Scores[i] = cSocialPlayerManager.GetInstance().GetMe().GetHighscore(cSocialPlayerManager.GetInstance().m_LeaderboardModes[i].m_LeaderboardName);
@@ -63,7 +63,7 @@ namespace ElneRex.SaveData
 			{
 				if(cSocialPlayerManager.GetInstance() != null)
 				{
-					int numLeaderboards = (int)cSocialPlayerManager.GetInstance().GetNumberOfLeaderboardModes();
+					int numLeaderboards = cSocialPlayerManager.GetInstance().GetNumberOfLeaderboardModes();
 					for(int i=0;i<numLeaderboards;++i)
 					{
 						cSocialPlayerManager.GetInstance().GetMe().SetHighscore(m_Scores[i], cSocialPlayerManager.GetInstance().m_LeaderboardModes[i].m_LeaderboardName);

@@ -316,7 +316,7 @@ namespace ElneRex.RemoteData {
 		{
 			if( m_NextRunTimeInSeconds > 0 )
 			{
-				m_Timer += (float)Time.deltaTime;
+				m_Timer += Time.deltaTime;
 				if( m_Timer >= m_NextRunTimeInSeconds )
 				{
 					if( m_State == eState.STATE_DOWNLOADED_CRC || m_State == eState.STATE_NONE )
