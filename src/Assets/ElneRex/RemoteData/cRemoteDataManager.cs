@@ -752,14 +752,14 @@ namespace ElneRex.RemoteData {
 				}
 				
 				// we want to output it as a config file
-				XmlNode problem = remoteData.GetNodeFromXML( "GameNotification", root );
-				if( problem == null )
+				XmlNode notification = remoteData.GetNodeFromXML( "GameNotification", root );
+				if( notification == null )
 				{
 					return;
 				}
 				
 				// process it
-				int remoteID = remoteData.GetIntFromXmlAttribute( "ID", problem, 0 );
+				int remoteID = remoteData.GetIntFromXmlAttribute( "ID", notification, 0 );
 
 				// let's assume we're new initially
 				bool bIsNew = false;
@@ -780,9 +780,9 @@ namespace ElneRex.RemoteData {
 				if( bIsNew )
 				{
 					// load message attributes
-					string title = remoteData.GetStringFromXmlAttribute( "Title", problem, String.Empty );
-					string url = remoteData.GetStringFromXmlAttribute( "URL", problem, String.Empty );
-					string messageContents = remoteData.GetStringFromXmlAttribute( "Message", problem, String.Empty );
+					string title = remoteData.GetStringFromXmlAttribute( "Title", notification, String.Empty );
+					string url = remoteData.GetStringFromXmlAttribute( "URL", notification, String.Empty );
+					string messageContents = remoteData.GetStringFromXmlAttribute( "Message", notification, String.Empty );
 					
 
 					// update prefs
