@@ -138,7 +138,7 @@ namespace ElneRex.ZendeNor
 
     public static IComparer<cSocialPlayer> SortByLeaderboardScore(string leaderboardName, int historyIndex = 0, cSocialPlayerManager.eEqualResult equalResolver = cSocialPlayerManager.eEqualResult.ME_FIRST, bool descending = true)
     {
-      return (IComparer<cSocialPlayer>)(new SortByLeaderboardScoreHelper(leaderboardName, historyIndex, equalResolver, descending));
+      return new SortByLeaderboardScoreHelper(leaderboardName, historyIndex, equalResolver, descending);
     }
 
     private class SortByAllTimeHighscoreHelper : IComparer<cSocialPlayer>
@@ -204,7 +204,7 @@ namespace ElneRex.ZendeNor
 
     public static IComparer<cSocialPlayer> SortByAllTimeHighscore(string leaderboardName, cSocialPlayerManager.eEqualResult equalResolver = cSocialPlayerManager.eEqualResult.ME_FIRST, bool descending = true)
     {
-        return (IComparer<cSocialPlayer>)(new SortByAllTimeHighscoreHelper(leaderboardName, equalResolver, descending));
+        return new SortByAllTimeHighscoreHelper(leaderboardName, equalResolver, descending);
     }
 
     //Constructor
