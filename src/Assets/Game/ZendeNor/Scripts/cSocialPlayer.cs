@@ -591,7 +591,7 @@ namespace ElneRex.ZendeNor
     {
       foreach(KeyValuePair<eSocialType, cSocialPlayerData> kvp in m_PlayerData)
       {
-        if (kvp.Key == eSocialType.SOCIAL_SELF || (int)kvp.Key == 0)//GOGGLE
+        if (kvp.Key == eSocialType.SOCIAL_SELF || kvp.Key == eSocialType.SOCIAL_NATIVE)//GOGGLE
           continue;
         if (kvp.Key == eSocialType.SOCIAL_FACEBOOK && !includeFacebookID)
           continue;
