@@ -635,12 +635,12 @@ namespace ElneRex
 			/// because the Service has a global scale... 
 			/// </summary>
 			/// <returns>The number global native social players.</returns>
-			public int GetNumberOfGlobalNativeSocialPlayers(out bool m_NeedToAddMeAtEnd)
+			public int GetNumberOfGlobalNativeSocialPlayers(out bool needToAddMeAtEnd)
 			{
 				int numPlayers = m_GlobalSocialPlayers.Count;
 				if(!m_Me.IsConnectedToSocialService(eSocialType.SOCIAL_NATIVE))
 				{
-					m_NeedToAddMeAtEnd = false;
+					needToAddMeAtEnd = false;
 					return 0;
 				}
 				bool containsMyID = false;
@@ -657,7 +657,7 @@ namespace ElneRex
 				{
 					numPlayers += 1;
 				}
-				m_NeedToAddMeAtEnd = !containsMyID;
+				needToAddMeAtEnd = !containsMyID;
 				return numPlayers;
 			}
 			#endregion
