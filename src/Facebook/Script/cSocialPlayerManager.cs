@@ -366,11 +366,11 @@ namespace ElneRex
 							id = m_SimplerAESEncryption.Decrypt(ids[i]);
 						}
 						
-						bool m = false;
+						bool removePlayer = false;
 						if(p.GetPlayerDataForID(id) == null)
 						{
-							MergeSocialPlayer(p, id, out m);
-							if(m)
+							MergeSocialPlayer(p, id, out removePlayer);
+							if(removePlayer)
 								playersToRemove.Add(p);
 							break;
 						}
