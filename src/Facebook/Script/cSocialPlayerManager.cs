@@ -1310,8 +1310,8 @@ namespace ElneRex
 				}
 
 				// the friends' scores are now this week's: processing the previous weeks must not move them again
-				int size2 = m_SocialPlayers.Count;
-				for(int j = 0; j < size2; j++)
+				int numSocialPlayers = m_SocialPlayers.Count;
+				for(int j = 0; j < numSocialPlayers; j++)
 				{
 					if(m_SocialPlayers[j] != GetMe() && m_SocialPlayers[j].IsConnectedToSocialService(eSocialType.SOCIAL_FACEBOOK))
 					{
@@ -1424,8 +1424,8 @@ namespace ElneRex
 				}
 				
 				// set the last processed week for each player
-				int size2 = m_SocialPlayers.Count;
-				for(int j = 0; j < size2; j++)
+				int numSocialPlayers = m_SocialPlayers.Count;
+				for(int j = 0; j < numSocialPlayers; j++)
 				{
 					if(m_SocialPlayers[j].IsConnectedToSocialService(eSocialType.SOCIAL_FACEBOOK))
 					{
