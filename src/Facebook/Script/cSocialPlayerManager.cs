@@ -495,8 +495,7 @@ namespace ElneRex
 					scores.Add(it.Name, list);
 					if(!highscores.ContainsKey(it.Name))
 					{
-						cSocialPlayerScores scr = new cSocialPlayerScores();
-						highscores.Add(it.Name, scr);
+						highscores.Add(it.Name, new cSocialPlayerScores());
 					}
 				}
 			}
