@@ -1326,7 +1326,7 @@ namespace ElneRex.ZendeNor
         //	DELEGATES
         //----------------------------------------------------------------------------------
         private delegate void LoadPictureCallback(Texture texture, cSocialPlayerData playerData);
-        private delegate void LoadInvitableFriendPictureCallback(Texture texture, cFBInvitableFriends inviteId);
+        private delegate void LoadInvitableFriendPictureCallback(Texture texture, cFBInvitableFriends invitableFriend);
 
         //----------------------------------------------------------------------------------
         //	ENUMS
