@@ -453,8 +453,8 @@ namespace ElneRex.ZendeNor
             {
                 if (PlayerPrefs.HasKey(m_FBLastKnownUserIDKey))
                 {
-                    string lastKnownKey = PlayerPrefs.GetString(m_FBLastKnownUserIDKey);
-                    if (string.Compare(lastKnownKey, AccessToken.CurrentAccessToken.UserId) == 0 || string.IsNullOrEmpty(lastKnownKey))
+                    string lastKnownUserId = PlayerPrefs.GetString(m_FBLastKnownUserIDKey);
+                    if (string.Compare(lastKnownUserId, AccessToken.CurrentAccessToken.UserId) == 0 || string.IsNullOrEmpty(lastKnownUserId))
                     {
                         // No conflict
                         ResetConflictState();
