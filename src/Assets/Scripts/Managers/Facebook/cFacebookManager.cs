@@ -1098,11 +1098,11 @@ namespace ElneRex.ZendeNor
             apiRequest.Append("/me?fields=invitable_friends.limit(");
             apiRequest.Append(limit);
             apiRequest.Append(")");
-            string API = apiRequest.ToString();
+            string apiString = apiRequest.ToString();
 
-            BuildAPICall(ref API);
+            BuildAPICall(ref apiString);
 
-            FB.API(API, HttpMethod.GET, this.InvitableFriendsCallBack);
+            FB.API(apiString, HttpMethod.GET, this.InvitableFriendsCallBack);
         }
 
         public cFBInvitableFriends GetInvitableFriendByIndex(int index)
