@@ -1276,17 +1276,17 @@ namespace ElneRex.ZendeNor
         //----------------------------------------------------------------------------------
         //---			SEND APP REQUEST - FOR INVITED FRIENDS
         //----------------------------------------------------------------------------------
-        public void SendAppInviteRequest(string title, string message, string[] toPlayerInvoteTokens, string data = "")
+        public void SendAppInviteRequest(string title, string message, string[] toPlayerInviteTokens, string data = "")
         {
             if (IsLoggedIn())
             {
-                FB.AppRequest(message, toPlayerInvoteTokens, null, null, 1000, data, title, SendAppInviteRequestCallBack);
+                FB.AppRequest(message, toPlayerInviteTokens, null, null, 1000, data, title, SendAppInviteRequestCallBack);
 
                 // Now let's delete them from our internal cache as we don't get an invite response back with which ones were sucessfully sent
-                int numTokens = toPlayerInvoteTokens.Length;
+                int numTokens = toPlayerInviteTokens.Length;
                 for (int i = 0; i < numTokens; ++i)
                 {
-                    DeleteInvitableFriendWithID(toPlayerInvoteTokens[i]);
+                    DeleteInvitableFriendWithID(toPlayerInviteTokens[i]);
                 }
             }
             else
