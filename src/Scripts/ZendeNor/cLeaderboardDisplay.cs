@@ -284,7 +284,7 @@ namespace ElneRex.ZendeNor
                 return;
             }
 
-            GameObject leaderboardItemGo = GameObject.Instantiate(m_ItemTemplate) as GameObject;
+            GameObject leaderboardItemGo = GameObject.Instantiate(m_ItemTemplate);
             leaderboardItemGo.name = "leaderboard_item_" + m_LeaderboardItems.Count;
 
             if (m_AddItemsToObject == null)
