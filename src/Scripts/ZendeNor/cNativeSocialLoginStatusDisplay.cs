@@ -43,10 +43,10 @@ namespace ElneRex.ZendeNor
 			m_Timer += Time.deltaTime;
 			if (m_Timer >= m_CheckFrequency)
 			{
-				NativeSocialAgent gca = cNativeSocial.Agent;
+				NativeSocialAgent agent = cNativeSocial.Agent;
 				
 				m_Timer = 0;
-				if (gca.IsLoggedIn())
+				if (agent.IsLoggedIn())
 				{
 					if (m_IsLoggedIn == false)
 					{
