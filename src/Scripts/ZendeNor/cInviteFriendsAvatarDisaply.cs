@@ -49,14 +49,14 @@ namespace ElneRex.ZendeNor
             {
                 if(m_NameType == eNameType.FIRST_NAME)
                 {
-                    string[] firstName = m_InvitableFriend.m_Name.Split(' ');
-                    m_PlayerName.text = firstName[0];
+                    string[] nameWords = m_InvitableFriend.m_Name.Split(' ');
+                    m_PlayerName.text = nameWords[0];
                 }
                 else if (m_NameType == eNameType.LAST_NAME)
                 {
-                    string[] lastName = m_InvitableFriend.m_Name.Split(' ');
-                    int numWords = lastName.Length;
-                    m_PlayerName.text = lastName[Mathf.Max(0, numWords - 1)];
+                    string[] nameWords = m_InvitableFriend.m_Name.Split(' ');
+                    int numWords = nameWords.Length;
+                    m_PlayerName.text = nameWords[Mathf.Max(0, numWords - 1)];
                 }
                 else
                 {
