@@ -141,7 +141,7 @@ public class cCharacterSelectScreen : MonoBehaviour {
 		{
 			cCharacterManager.cCharacterItem item = cMasterManager.GetInstance().m_CharacterManager.m_Characters[i];
 
-			GameObject character = Instantiate(item.m_CharacterPrefab) as GameObject;
+			GameObject character = Instantiate(item.m_CharacterPrefab);
 			if (character == null)
 			{
 				continue;
@@ -172,7 +172,7 @@ public class cCharacterSelectScreen : MonoBehaviour {
 
 			m_Characters.Add(character);
 
-			GameObject lockIcon = Instantiate(m_LockIcon) as GameObject;
+			GameObject lockIcon = Instantiate(m_LockIcon);
 			if (lockIcon != null)
 			{
 				Transform t = lockIcon.transform;
@@ -346,16 +346,16 @@ public class cCharacterSelectScreen : MonoBehaviour {
 		{
 			float screenXPos = cam.WorldToScreenPoint(m_Characters[i].transform.position).x;
 
-			float angle = Mathf.Abs(screenXPos - camWidth / 2.0f);
-			angle /= camWidth / 2.0f;
+			float distanceFromCentre = Mathf.Abs(screenXPos - camWidth / 2.0f);
+			distanceFromCentre /= camWidth / 2.0f;
 
-			if (angle >= m_ScalePercentage)
+			if (distanceFromCentre >= m_ScalePercentage)
 			{
 				m_Characters[i].transform.localScale = Vector3.one * m_SmallScale;
 			} 
 			else
 			{
-				float scaleLerp = 1 - (angle / m_ScalePercentage);
+				float scaleLerp = 1 - (distanceFromCentre / m_ScalePercentage);
 				scaleLerp = Mathf.SmoothStep(0.0f, 1.0f, scaleLerp);
 
 				float multiplier = cMasterManager.GetInstance().m_CharacterManager.m_Characters[i].m_CharacterSelectMultiplier;
@@ -709,32 +709,32 @@ public class cCharacterSelectScreen : MonoBehaviour {
 		{
 			int size = m_MarkCharactersAsUnseen.Count;
 
-			bool hasCharactersToMark = false;
 			bool hasCharactersToLeft = false;
+			bool hasCharactersToRight = false;
 
 			if (size > 0)
 			{
 				for (int intCount = 0; intCount < size; intCount++)
 				{
-					if ( false == hasCharactersToMark && m_MarkCharactersAsUnseen[intCount] < Index)
-					{
-						hasCharactersToMark = true;
-					}
-
-					if ( false == hasCharactersToLeft && m_MarkCharactersAsUnseen[intCount] > Index)
+					if ( false == hasCharactersToLeft && m_MarkCharactersAsUnseen[intCount] < Index)
 					{
 						hasCharactersToLeft = true;
 					}
 
-					if (hasCharactersToLeft && hasCharactersToMark)
+					if ( false == hasCharactersToRight && m_MarkCharactersAsUnseen[intCount] > Index)
+					{
+						hasCharactersToRight = true;
+					}
+
+					if (hasCharactersToRight && hasCharactersToLeft)
 					{
 						break;
 					}
 				}
 			}
 
-			m_LeftNewCharacterMarker.SetActive(hasCharactersToMark);
-			m_RightNewCharacterMarker.SetActive(hasCharactersToLeft);
+			m_LeftNewCharacterMarker.SetActive(hasCharactersToLeft);
+			m_RightNewCharacterMarker.SetActive(hasCharactersToRight);
 		}
 	}
 
