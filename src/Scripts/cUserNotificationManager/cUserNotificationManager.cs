@@ -452,8 +452,8 @@ namespace ElneRex
 					return false;
 				}
 				
-				System.TimeSpan timeTillNotifyInMinutes = timeToDoCheck - timeNow;
-				scheduleTime = (int)(timeTillNotifyInMinutes.TotalSeconds);
+				System.TimeSpan timeTillNotify = timeToDoCheck - timeNow;
+				scheduleTime = (int)(timeTillNotify.TotalSeconds);
 				return true;	
 			}
 			
