@@ -515,9 +515,9 @@ public class cShootingManager : MonoBehaviour
 		}
 	}
 
-	public void RegisterInGameUIPlayerKit(GameObject cInGameUIPlayerKit)
+	public void RegisterInGameUIPlayerKit(GameObject playerKitObject)
 	{
-		m_InGameUIPlayerKit = cInGameUIPlayerKit;
+		m_InGameUIPlayerKit = playerKitObject;
 	}
 
 	public void SetTutorialActive(bool bActive)

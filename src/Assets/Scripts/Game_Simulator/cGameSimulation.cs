@@ -340,9 +340,9 @@ public class cGameSimulation : MonoBehaviour
 
                             m_Ball.localPosition = Vector2.Lerp( m_BallStartPos, m_BallTarget, m_BallMoveTimer );
 
-                            float diff2 = m_Ball.localPosition.x - m_HalfWayPoint.x;
+                            float ballOffset = m_Ball.localPosition.x - m_HalfWayPoint.x;
                             if ( m_AwayTeamPossessionBar != null )
-                                m_AwayTeamPossessionBar.sizeDelta = new Vector2( m_AwayTeamPossesionBarHalfWayWidth - diff2, m_AwayTeamPossessionBar.sizeDelta.y );
+                                m_AwayTeamPossessionBar.sizeDelta = new Vector2( m_AwayTeamPossesionBarHalfWayWidth - ballOffset, m_AwayTeamPossessionBar.sizeDelta.y );
 
                             m_BallMoveTimer += Time.deltaTime * m_BallMoveSpeed;
 
