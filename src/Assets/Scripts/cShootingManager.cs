@@ -174,7 +174,7 @@ public class cShootingManager : MonoBehaviour
 				}
 				else
 				{
-					if (!cMasterManager.GetInstance().m_PlayerSave.GetSaveData().GetHasCompletedTutorial(4))
+					if (!cMasterManager.GetInstance().m_PlayerSave.GetSaveData().GetHasCompletedTutorial((int)cTutorialManager.eTutorialIndex.PENALITES))
 					{
 						cMasterManager.GetInstance().m_UIMAnager.ShowPage(cPage.ePage.TUTORIAL_PENALITES);
 						m_bPenaltiesTutorialActive = true;

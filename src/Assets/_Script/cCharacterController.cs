@@ -860,7 +860,7 @@ public class cCharacterController : MonoBehaviour, ITweakable
     {
         if (m_State == eState.RUNNING)
         {
-            if (other.gameObject.layer == 10 && !m_bDisablePlayerCollision)
+            if (other.gameObject.layer == (int)cObstacle.eLayer.ENEMY_BLOCKER && !m_bDisablePlayerCollision)
             {
                 // Player
                 cMasterManager.GetInstance().m_PlayerSave.IncreaseRunStat(cSaveDataComponent_Player.eStats.TIMES_TACKLED, 1);
@@ -887,7 +887,7 @@ public class cCharacterController : MonoBehaviour, ITweakable
                 cMasterManager.GetInstance().m_TournamentManager.UpdateSprintReminder(false);
                 cMasterManager.GetInstance().m_AnalyticsManager.LogDribbleAttempt(false);
             }
-            else if (other.gameObject.layer == 9 && !m_bDisablePlayerCollision)
+            else if (other.gameObject.layer == (int)cObstacle.eLayer.ENEMY_CHASER && !m_bDisablePlayerCollision)
             {
                 // Enemy
                 SetState(eState.GAME_OVER_DELAY);
