@@ -312,7 +312,7 @@ public class cCharacterManager : MonoBehaviour
 
 		if (character != null && character.m_bMascot && m_MascotModel == null && character.m_CharacterPrefab != null)
 		{
-			m_MascotModel = (GameObject)Instantiate(character.m_CharacterPrefab);
+			m_MascotModel = Instantiate(character.m_CharacterPrefab);
 			m_MascotModelItem = character;
 		}
 

@@ -43,7 +43,7 @@ public class cDefender : MonoBehaviour
 		{
 			if( characters[ii].m_bMascot)
 			{
-				GameObject go = (GameObject) Instantiate( characters[ii].m_CharacterPrefab );
+				GameObject go = Instantiate( characters[ii].m_CharacterPrefab );
 				go.transform.SetParent( transform );
 				go.transform.localPosition = new Vector3(0.0f, 0.0f, 0.0f);
 				go.transform.localEulerAngles = new Vector3( 270.0f, 180.0f, 0.0f);

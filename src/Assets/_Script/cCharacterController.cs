@@ -571,14 +571,14 @@ public class cCharacterController : MonoBehaviour, ITweakable
         {
             if (m_CurrentLane != cFieldManager.eLane.RIGHT_EDGE)
             {
-                newLane = (cFieldManager.eLane)(m_CurrentLane + 1);
+                newLane = m_CurrentLane + 1;
             }
         }
         else if (direction == eDirection.LEFT)
         {
             if (m_CurrentLane != cFieldManager.eLane.LEFT_EDGE)
             {
-                newLane = (cFieldManager.eLane)(m_CurrentLane - 1);
+                newLane = m_CurrentLane - 1;
             }
         }
 
